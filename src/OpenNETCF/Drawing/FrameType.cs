@@ -1,0 +1,15 @@
+using OpenNETCF.Win32;
+using System.Windows.Forms;
+
+namespace OpenNETCF.Drawing
+{
+	/// <summary>
+	/// Value 2 is not defined; only these three frame kinds exist.
+	/// </summary>
+	public enum FrameType
+	{
+		Caption = 1,
+		Scroll = 3,
+		Button = 4
+	}
+}

@@ -1,0 +1,13 @@
+using OpenNETCF.Win32;
+
+namespace OpenNETCF.Net
+{
+	/// <summary>
+	/// Implicit numbering: Synchronous is 0 and Asynchronous is 1.
+	/// </summary>
+	public enum ConnectionMode
+	{
+		Synchronous,
+		Asynchronous
+	}
+}
