@@ -617,7 +617,7 @@ namespace MW.Controls {
       }
 
       if (Device.Platform != Device.PlatformType.Smartphone) {
-        calendar.Format = DateTimePickerFormat.Long;
+        calendar.Format = System.Windows.Forms.DateTimePickerFormat.Long;
         panel.Add(calendar);
       } else {
         panel.Add(simplecalendar);
@@ -665,7 +665,7 @@ namespace MW.Controls {
         ScreenManager.GetCurrentScreenItem().GetControl().Focus();
         return false;
       }
-      if (mode == DateTimePickerMode.Single && date1 > date2) {
+      if (mode == DateTimePickerMode.OneDate && date1 > date2) {
         ScreenManager.ShowMessageBox(msg1, "", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
         ScreenManager.GetCurrentScreenItem().GetControl().Focus();
         return false;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using MW.Core;
 using OpenNETCF.Windows.Forms;
-using OpenNETCF.Net.NetworkInformation;
 using Microsoft.WindowsCE.Forms;
 
 namespace MW.Controls
@@ -124,7 +123,7 @@ namespace MW.Controls
 		{
 			int parentID = (node == null)? int.Parse(providerID) : int.Parse(((Provider)node.Tag).ID);
 
-			ProviderCollection providers = Global.ProviderTree.SelectParent(parentID.ToString());
+			ProviderTree.ProviderTreeCollection providers = Global.ProviderTree.SelectParent(parentID.ToString());
 
 			foreach(Provider provider in providers)
 			{

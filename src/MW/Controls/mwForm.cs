@@ -183,9 +183,9 @@ namespace MW.Controls
             try
             { 
 			    updateProgress.Height = 10;
-			    updateProgress.Bounds = new Rectangle(0, ClientRectangle.Height - updateProgress.Height, ClientRectangle.Width, updateProgress.Height);
 			    // The form shrinks by the bar height; RemoveUpdateProgress does not grow it back.
 			    Height = Height - updateProgress.Height;
+			    updateProgress.Bounds = new Rectangle(0, ClientRectangle.Height - updateProgress.Height, ClientRectangle.Width, updateProgress.Height);
 			    updateProgress.Minimum = 0;
 			    updateProgress.Maximum = updateMax;
 			    updateProgress.Value = 0;

@@ -8,7 +8,6 @@ using Microsoft.WindowsCE.Forms;
 
 using MW.Core;
 using MW.Controls;
-using MW.Core.Device;
 
 #endregion
 
@@ -150,7 +149,7 @@ namespace MW.Controls
 			// input finishes. Every other system sends straight away.
 			if (Global.PaySystems.Current.ID == "1003")
 			{
-				input                       = new mwSingleInput("Введите PIN", InputMode.Numbers);
+				input                       = new mwSingleInput("Введите PIN", Device.InputMode.Numbers);
 				input.Finish               += new EventHandler(OnFinishInputPin);
 				ScreenManager.GoForward(input);
 			}
@@ -171,7 +170,7 @@ namespace MW.Controls
 
 		public virtual void OnAddToAddrBook(object sender, EventArgs e)
 		{
-			inputAddrBookItemTitle           = new mwSingleInput("Введите название избранного платежа", InputMode.Text);
+			inputAddrBookItemTitle           = new mwSingleInput("Введите название избранного платежа", Device.InputMode.Text);
 			inputAddrBookItemTitle.Finish   += new EventHandler(OnFinishInputAddrBookItemTitle);
 			ScreenManager.GoForward(inputAddrBookItemTitle, true);
 		}

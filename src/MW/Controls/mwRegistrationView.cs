@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using MW.Core;
 
 using Microsoft.WindowsCE.Forms;
-using MW.Exceptions;
 
 namespace MW.Controls
 {

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using MW.Core;
 using MW.Core.Net;
 using System.Threading;
-using MW.APlugins.Classes;
 
 namespace MW.Controls
 {

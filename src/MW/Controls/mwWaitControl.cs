@@ -3,6 +3,7 @@ using MW.Core;
 using MW.Core.Net;
 using System.Drawing;
 using OpenNETCF.Drawing;
+using ContentAlignment = System.Drawing.ContentAlignment;
 using System.Windows.Forms;
 using System.Threading;
 

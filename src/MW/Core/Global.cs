@@ -4,8 +4,6 @@ using MW.Controls;
 using MW.Core.Net;
 using System.Net;
 using MW.Core.Crypt;
-using MW.Core.Xml;
-using MW.Core.PIMProvider;
 using System.Collections;
 using System.Drawing;
 

@@ -835,10 +835,10 @@ namespace MW.Core
 			}
 			finally
 			{
-				if (f != null)
-					f.Close();
 				if (w != null)
 					w.Close();
+				if (f != null)
+					f.Close();
 				if (Writer != null)
 					Writer.Close();
 			}

@@ -1,4 +1,3 @@
-using OpenNETCF.Win32;
 using System.Windows.Forms;
 
 namespace OpenNETCF.Drawing

@@ -1,4 +1,3 @@
-using OpenNETCF.Win32;
 namespace OpenNETCF.Net
 {
 	/// <summary>

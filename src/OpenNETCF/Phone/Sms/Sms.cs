@@ -1,5 +1,4 @@
 using System;
-using OpenNETCF.Win32;
 
 namespace OpenNETCF.Phone.Sms
 {

@@ -8,10 +8,10 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using Microsoft.WindowsCE.Forms;
-using IXTADOR.Core.Crypt;
-using IXTADOR.Controls;
+using MW.Core.Crypt;
+using MW.Controls;
 
-namespace IXTADOR.Core.Net
+namespace MW.Core.Net
 {
   /// <summary>
   /// Class implements protocol between mobile terminal and the payment server.
@@ -323,7 +323,7 @@ namespace IXTADOR.Core.Net
     /// </summary>
     private void CreateWaiter()
     {
-      if (Device.Platform == DevicePlatform.PocketPC)
+      if (Device.Platform == Device.PlatformType.PocketPC)
       {
         InputPanel ip=new InputPanel();
         if (ip.Enabled) ip.Enabled=false;
