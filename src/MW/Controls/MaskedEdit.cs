@@ -274,8 +274,7 @@ namespace MW.Controls {
 					if (value == "") {
 						// Setting it to default value
 						base.Text = m_format;
-					} else if ((IsValidString(value)) 
-							&& (value.Length == m_format.Length)) 
+					} else if (value.Length == m_format.Length) 
 					{
 						// check if the string is valid and 
 						// matches exactly the regular expression.

@@ -76,6 +76,8 @@ namespace MW.Controls
             this.miRemove = new MenuItem();
             this.miRemove.Text = "Удалить";
             this.miRemove.Click += new System.EventHandler(this.OnRemove);
+            this.miPay.Click += new System.EventHandler(this.CheckPin);
+            this.miDetail.Click += new System.EventHandler(this.OnDetail);
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -251,8 +253,7 @@ namespace MW.Controls
         #region IScreenable
 
         /// <summary>
-        /// Only Remove and Refresh are on the menu. Pay and Detail are switched on and off but
-        /// never added.
+        /// Pay, Remove, Detail and Refresh are on the menu.
         /// </summary>
         public MainMenu InitMainMenu()
         {
@@ -267,8 +268,14 @@ namespace MW.Controls
             miMenu.Text = "Меню";
             mainmenu.MenuItems.Add(miMenu);
 
+            miPay.Text = "Оплатить";
+            miMenu.MenuItems.Add(miPay);
+
             miRemove.Text = "Удалить";
             miMenu.MenuItems.Add(miRemove);
+
+            miDetail.Text = "Подробнее...";
+            miMenu.MenuItems.Add(miDetail);
 
             MenuItem miLineD = new MenuItem();
             miLineD.Text = "-";

@@ -161,6 +161,7 @@ namespace MW.Controls
 
 		private void OnFinishInputPin(object sender, EventArgs e)
 		{
+			Global.PaySystems.Current.TPin = input.Value;
 			OnPay(this, e);
 		}
 	

@@ -293,6 +293,7 @@ namespace MW.Controls
 					this.miPayAll = new MenuItem();
 					this.miPayAll.Text = "Провести всю очередь";
 					this.miPayAll.Click += new EventHandler(OnPayAll);
+					this.miMenu.MenuItems.Add(this.miPayAll);
 
 					// ---
 					MenuItem m2 = new MenuItem();

@@ -26,8 +26,6 @@ namespace MW.Core
 
 		private EventHandler eHandler;
 
-		private BillDirection dir;
-
 		/// <summary>
 		/// The bill and the status of the SetStatus request under way.
 		/// </summary>
@@ -65,7 +63,6 @@ namespace MW.Core
 		/// </summary>
 		public void GetBills(BillDirection dir, DateTime dateFrom, DateTime dateTo, EventHandler handler)
 		{
-			this.dir = dir;
 			this.eHandler = handler;
 
 			StringBuilder sb = new StringBuilder();
@@ -114,7 +111,6 @@ namespace MW.Core
 		/// </summary>
 		public void RefreshStatus(BillDirection dir, EventHandler handler)
 		{
-			this.dir = dir;
 			this.eHandler = handler;
 
 			StringBuilder bills = new StringBuilder();

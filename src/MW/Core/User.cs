@@ -963,7 +963,7 @@ namespace MW.Core
 					switch (reader.ReadString())
 					{
 						case "":
-							this.UserState = MW.Core.UserState.Registered;
+							this.UserState = MW.Core.UserState.NotRegistered;
 							break;
 						case "0":
 							this.UserState = MW.Core.UserState.WaitingRegistration;
