@@ -1,8 +1,8 @@
 // Stand-in for Microsoft.WindowsCE.Forms.InputPanel (the soft input panel, SIP, of a Windows Mobile
 // device), which the desktop framework does not have. The stand-in device has one soft keyboard,
-// 80 pixels high, across the bottom of the screen: while it is shown it lies over the bottom of the
-// program's window, so the views that shrink above it can be seen to do so. A tap on one of its keys
-// types that key into the focused control.
+// 80 pixels high, across the bottom of the screen. While it is shown it is drawn over the bottom of
+// the program's window (which fills the screen on the device), so the views that shrink above it can
+// be seen to do so; a tap on one of its keys types that key into the focused control.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -109,7 +109,7 @@ namespace Microsoft.WindowsCE.Forms
 	/// <summary>
 	/// The stand-in soft keyboard: a row of digits and three rows of letters ending with Backspace
 	/// ('\b'), drawn at the bottom of the program's window over whatever screen is there. It never
-	/// takes the focus; a tapped key is sent to the focused control as if typed.
+	/// takes the focus; a tapped key goes to the focused control as if typed.
 	/// </summary>
 	internal class SoftKeyboard : Control
 	{
@@ -221,12 +221,59 @@ namespace Microsoft.WindowsCE.Forms
 				{
 					if (KeyBounds(row, column).Contains(e.X, e.Y))
 					{
-						char key = rows[row][column];
-						SendKeys.Send((key == '\b') ? "{BACKSPACE}" : key.ToString());
+						Control target = (Parent == null) ? null : FocusedControl(Parent);
+						if (target != null)
+							TypeKey(target, rows[row][column]);
 						return;
 					}
 				}
 			}
+		}
+
+		private const int WM_KEYDOWN = 0x0100;
+		private const int WM_KEYUP = 0x0101;
+		private const int WM_CHAR = 0x0102;
+
+		/// <summary>
+		/// The control within the parent that has the focus, or null.
+		/// </summary>
+		private static Control FocusedControl(Control parent)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				if (control.Focused)
+					return control;
+				if (control.ContainsFocus)
+				{
+					Control inner = FocusedControl(control);
+					if (inner != null)
+						return inner;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Hands the control the messages a key of a hardware keyboard gives: the character, and
+		/// for Backspace also the key going down and up.
+		/// </summary>
+		private static void TypeKey(Control target, char key)
+		{
+			if (key == '\b')
+				SendMessage(target, WM_KEYDOWN, (int)Keys.Back);
+			SendMessage(target, WM_CHAR, key);
+			if (key == '\b')
+				SendMessage(target, WM_KEYUP, (int)Keys.Back);
+		}
+
+		private static void SendMessage(Control target, int msg, int wParam)
+		{
+			Message m = Message.Create(target.Handle, msg, (IntPtr)wParam, IntPtr.Zero);
+			// A key going down is offered to the control's key preprocessing first, as the
+			// message loop does.
+			if (msg == WM_KEYDOWN && target.PreProcessMessage(ref m))
+				return;
+			target.WindowTarget.OnMessage(ref m);
 		}
 	}
 }

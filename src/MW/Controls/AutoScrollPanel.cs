@@ -56,8 +56,11 @@ namespace MW.Controls
 
 		protected override void Dispose(bool disposing) 
 		{
-			vs.Dispose();
-			contents.Dispose();
+			if (disposing)
+			{
+				vs.Dispose();
+				contents.Dispose();
+			}
 			
 			base.Dispose (disposing);
 		}
@@ -288,6 +291,13 @@ namespace MW.Controls
 			}
             
             CheckScrollBars();
+		}
+
+		// Экран получает размеры до того, как попадает на форму
+		protected override void OnParentChanged(EventArgs e)
+		{
+			base.OnParentChanged(e);
+			CheckScrollBars();
 		}
 
 		/// <summary>

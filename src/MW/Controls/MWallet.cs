@@ -609,6 +609,7 @@ namespace MW.Controls {
       panel.Parent = this;
       panel.Location = new Point(0, lTitle.Bottom + 6);
       panel.Width = ClientRectangle.Width;
+      panel.Height = ClientRectangle.Height - panel.Top;
       if (mode == DateTimePickerMode.Period) {
         Label lSimple = new Label();
         lSimple.Text = "С:";
@@ -650,7 +651,7 @@ namespace MW.Controls {
       if (Device.Platform == Device.PlatformType.Smartphone) {
         date1 = simplecalendar.Value;
       } else {
-        date1 = calendar.Value;
+        date1 = calendar.Value.Date;
       }
       if (mode == DateTimePickerMode.Period) {
         if (Device.Platform == Device.PlatformType.Smartphone) {

@@ -113,7 +113,7 @@ namespace MW.Controls {
 		/// variable which stores the selection length of the caret
 		/// inside the control
 		/// </summary>
-		private int _SelectionLength;
+		private int _SelectionLength = -1;
 
 		private int _MaxLength;
 		

@@ -182,6 +182,8 @@ namespace MW.Core
 			XmlNodeList ids = doc.GetElementsByTagName("book-item-id");
 			if (ids.Count > 0)
 				item.ID = ids.Item(0).InnerText.Trim();
+			// As AddressBookItem.FromXml has it: the payment made from the item sends AccountMasked.
+			item.AccountMasked = item.Account;
 
 			list.Add(item);
 			Save();
