@@ -6,6 +6,7 @@ XUNIT  = $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net452/xunit.c
 PORT   ?= 8111
 DEVICE ?= $(CURDIR)/$(BIN)/Device
 XVFB   = $(if $(DISPLAY),,xvfb-run -a -s "-screen 0 240x320x24")
+WM     = $(if $(DISPLAY),,matchbox-window-manager -use_titlebar no &)
 
 .PHONY: build test run
 build:
@@ -18,5 +19,5 @@ test: build
 
 run: build
 	mkdir -p $(DEVICE)/inbox
-	MONO_IOMAP=all $(XVFB) sh -c 'mono $(SERVER) --port $(PORT) --device $(DEVICE) & s=$$!; \
+	MONO_IOMAP=all $(XVFB) sh -c '$(WM) mono $(SERVER) --port $(PORT) --device $(DEVICE) & s=$$!; \
 	  cd $(BIN) && MW_DEVICE=$(DEVICE) http_proxy=http://127.0.0.1:$(PORT) mono MW.exe; kill $$s'

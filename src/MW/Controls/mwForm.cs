@@ -69,6 +69,7 @@ namespace MW.Controls
             }
             else
             {
+                Bounds = Screen.PrimaryScreen.WorkingArea;
                 WindowState = FormWindowState.Maximized;
             }
 
