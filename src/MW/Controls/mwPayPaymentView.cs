@@ -139,6 +139,8 @@ namespace MW.Controls
 			// With SMS delivery the screen is left at once, without waiting for Finish.
 			if (Global.Payments.BySMS)
 			{
+				Global.Payments.Network.Finish     -= new EventHandler(OnFinish);
+				Global.Payments.Network.Cancel     -= new EventHandler(OnCancel);
 				OnBack(sender, e);
 			}
 		}

@@ -450,7 +450,8 @@ namespace MW.Core
                 if (Network.ResultCode == 0)
                 {
                     Global.Log("#Q:after send " + afterSend);
-                    Global.Log("#Q:" + this[transactionID].ToString() + transactionID + this[transactionID].State + this[transactionID].StateValue);
+                    if (afterSend > 0)
+                        Global.Log("#Q:" + this[transactionID].ToString() + transactionID + this[transactionID].State + this[transactionID].StateValue);
 
                     // With afterSend at 1, transactionID is the one payment parsed, so its state
                     // picks between the failure and the sent message.

@@ -1,0 +1,221 @@
+// One test per job of PROJECT.md, jobs 9-16: payments, the queue, SMS payments, the lists and reports.
+using System.Linq;
+using System.Windows.Forms;
+using MW.Controls;
+using MW.Core;
+using Xunit;
+
+namespace MW.Tests
+{
+	[Collection("app")]
+	public class JobsPay
+	{
+		public JobsPay()
+		{
+			Ui.Reset();
+		}
+
+		static TreeNode Node(TreeNodeCollection nodes, string text)
+		{
+			return nodes.Cast<TreeNode>().Single(n => n.Text == text);
+		}
+
+		[Fact]
+		public void Job09_PayAProviderFromTheTreeWithItsCommissionNote()
+		{
+			PaymentServer.Wallet w = Ui.Login(1000m);
+			Boxes.Answer("Загрузить сейчас?", DialogResult.Yes);
+			Ui.Run(delegate
+			{
+				Ui.Choose("Провести платёж");
+				TreeView tree = Ui.Field<TreeView>(Ui.Top<mwProvidersView>(), "tree");
+				TreeNode group = Node(tree.Nodes, "Мобильная связь");
+				tree.SelectedNode = group;
+				tree.SelectedNode = Node(group.Nodes, "Билайн");
+				mwPayPaymentView form = Ui.Top<mwPayPaymentView>();
+				Assert.Contains(Ui.Texts(form), t => t.StartsWith("Внимание! Комиссия: 2"));
+				form.tbAcc.Value = "9161234567";
+				Ui.Click("Меню", "Оплатить");
+				Assert.Same(form, Ui.TopScreen);
+				Ui.Field<mwMoneyView>(form, "mv").tbRub.Text = "100";
+				Ui.Click("Меню", "Оплатить");
+				Ui.Top<mwMenuMain>();
+			});
+			Assert.Equal(new[] { "Список провайдеров не загружен. Загрузить сейчас?", "Провайдеры загружены",
+				"Убедитесь, что Вы правильно ввели данные.", "Платёж (916)123-45-67 отправлен" }, Boxes.Texts);
+			Assert.Equal(900m, w.Balance);
+			Payment p = Global.Payments[0];
+			Assert.Equal("102", p.ProviderID);
+			Assert.Equal(PaymentState.Processing, p.State);
+		}
+
+		[Fact]
+		public void Job10_QueuedPaymentsArePaidRemovedAndShown()
+		{
+			PaymentServer.Wallet w = Ui.Login(1000m);
+			Ui.LoadProviders();
+			Ui.Run(delegate
+			{
+				Ui.Choose("Настройки");
+				Ui.Choose("Транспорт");
+				Ui.Tap(Ui.Field<CheckBox>(Ui.TopScreen, "cbAddToQueue"));
+				Ui.Click("Назад");
+				Ui.Pay("101", "9160000001", "10");
+			});
+			Ui.NextSecond();
+			Ui.Run(() => Ui.Pay("101", "9160000002", "20"));
+			Ui.NextSecond();
+			Ui.Run(delegate
+			{
+				Ui.Pay("101", "9160000003", "30");
+				Ui.Choose("Отчётность");
+				Ui.Choose("Отложенные платежи");
+				mwPayList rows = Ui.Field<mwPayList>(Ui.TopScreen, "paysView");
+				Assert.Equal(3, rows.Items.Count);
+				Ui.Choose(rows, "(916)000-00-03");
+				Assert.Contains("(916)000-00-03", Ui.Texts(Ui.Top<mwPayDetail>()));
+				Ui.Click("Назад");
+				Ui.Select(rows, "(916)000-00-01");
+				Ui.Click("Меню", "Удалить из очереди");
+				Ui.Select(rows, "(916)000-00-02");
+				Ui.Click("Меню", "Оплатить");
+				Assert.Equal(new[] { "(916)000-00-03" }, rows.Items.Cast<PaymentItem>().Select(i => i.Text));
+				Ui.Click("Меню", "Провести всю очередь");
+				Assert.Empty(rows.Items);
+			});
+			Boxes.Expect("Платёж (916)000-00-01 добавлен в очередь");
+			Boxes.Expect("Платёж (916)000-00-02 отправлен");
+			Boxes.Expect("Платёж (916)000-00-03 отправлен");
+			Assert.Equal(950m, w.Balance);
+			Assert.Equal(2, Global.Payments.Count);
+		}
+
+		[Fact]
+		public void Job11_PayBySmsSendsTheEncryptedMwSms()
+		{
+			PaymentServer.Wallet w = Ui.Login(1000m);
+			Ui.LoadProviders();
+			Payment p = Ui.Run(delegate
+			{
+				Ui.Choose("Настройки");
+				Ui.Choose("Транспорт");
+				Ui.Tap(Ui.Field<CheckBox>(Ui.TopScreen, "cbUseSMS"));
+				Ui.Click("Назад");
+				Ui.Pay("101", "9161234567", "100");
+				Ui.Top<mwMenuMain>();
+				return Global.Payments[0];
+			});
+			Boxes.Expect("Отправлено 1 платежей по SMS из 1");
+			string sms = Ui.Outbox().Single();
+			string head = "+70000000000\tMW" + w.Login;
+			Assert.StartsWith(head, sms);
+			Assert.Equal(p.TransactionID + "|101|100.00|9161234567",
+				MW.Core.Crypt.Crypt.Decrypt(w.PasswordMd5, sms.Substring(head.Length)));
+			Ui.WaitFor(() => w.Balance == 900m, "the SMS payment on the server");
+		}
+
+		[Fact]
+		public void Job12_SentPaymentsRefreshTheirStatusShowDetailsAndClear()
+		{
+			Ui.Login(1000m);
+			Ui.LoadProviders();
+			Ui.Run(delegate
+			{
+				Ui.Pay("101", "9161234567", "100");
+				Ui.Choose("Отчётность");
+				Ui.Choose("Отправленные платежи");
+				mwPayList rows = Ui.Field<mwPayList>(Ui.TopScreen, "paysView");
+				Assert.Equal(PaymentState.Processing, Global.Payments[0].State);
+				Ui.Click("Меню", "Обновить");
+				Assert.Equal(PaymentState.Successful, Global.Payments[0].State);
+				Ui.Click("Меню", "Подробнее...");
+				Assert.Contains("Проведён", Ui.Texts(Ui.Top<mwPayDetail>()));
+				Ui.Click("Назад");
+				Ui.Click("Меню", "Очистить список");
+				Assert.Empty(rows.Items);
+				Assert.Empty(Global.Payments);
+			});
+		}
+
+		[Fact]
+		public void Job13_FavouriteAddedFromTheFormIsListedPaidRefreshedAndRemoved()
+		{
+			PaymentServer.Wallet w = Ui.Login(1000m);
+			Ui.LoadProviders();
+			Ui.Run(delegate
+			{
+				mwPayPaymentView form = new mwPayPaymentView(new Payment(Global.ProviderTree.Providers["101"]));
+				ScreenManager.GoForward(form);
+				form.tbAcc.Value = "9161234567";
+				Ui.Field<mwMoneyView>(form, "mv").tbRub.Text = "50";
+				Ui.Click("Меню", "Добавить в избранное");
+				Ui.Top<mwSingleInput>().Value = "Мама";
+				Ui.Click("Применить");
+				ScreenManager.GoHome();
+				Ui.Choose("Провести платёж");
+				Ui.Click("Избранные");
+				ListView lv = Ui.Field<ListView>(Ui.Top<mwAddressBookView>(), "lvItems");
+				Assert.Equal(new[] { "Мама|9161234567" }, Ui.Rows(lv));
+				Ui.Click("Меню", "Подробнее...");
+				Assert.Contains("50.00", Ui.Texts(Ui.Top<mwPayDetail>()));
+				Ui.Click("Назад");
+				Ui.Click("Меню", "Оплатить");
+				Global.AddressBook.Items.Clear();
+				Ui.Click("Меню", "Обновить список");
+				Assert.Equal(new[] { "Мама|9161234567" }, Ui.Rows(lv));
+				Ui.Click("Меню", "Удалить");
+				Assert.Empty(Ui.Rows(lv));
+			});
+			Boxes.Expect("Платёж 9161234567 добавлен в избранные");
+			Boxes.Expect("Платёж 9161234567 отправлен");
+			Assert.Equal(950m, w.Balance);
+			Assert.DoesNotContain(App.Server.Favourites, f => f.Login == w.Login);
+		}
+
+		[Fact]
+		public void Job14_DayReportListsTheDaysPaymentsWithDetails()
+		{
+			Ui.Login(1000m);
+			Ui.LoadProviders();
+			Ui.Run(delegate
+			{
+				Ui.Pay("101", "9161234567", "100");
+				Ui.Choose("Отчётность");
+				Ui.Choose("Дневной отчёт");
+				Ui.Click("Далее");
+				ListView lv = Ui.Field<ListView>(Ui.Top<mwDayReportListView>(), "paysList");
+				Assert.Equal(new[] { "МТС|(916)123-45-67|100.00" }, Ui.Rows(lv));
+				Ui.Activate(lv, "МТС");
+				Assert.Contains("Проведён", Ui.Texts(Ui.Top<mwPayDetail>()));
+			});
+		}
+
+		[Fact]
+		public void Job15_IncomingFundsOfTheDay()
+		{
+			PaymentServer.Wallet w = Ui.Login(1000m);
+			lock (App.Server.Sync)
+				App.Server.AddReceipt(w.Login, "9031112233", 50m, "долг");
+			Ui.Run(delegate
+			{
+				Ui.Choose("Отчётность");
+				Ui.Choose("Поступления");
+				Ui.Click("Далее");
+				ListView lv = Ui.Field<ListView>(Ui.Top<mwDayReportListView>(), "paysList");
+				Assert.Equal(new[] { "9031112233|50.00" }, Ui.Rows(lv));
+			});
+		}
+
+		[Fact]
+		public void Job16_BalanceFromTheServer()
+		{
+			Ui.Login(380.5m);
+			Ui.Run(delegate
+			{
+				Ui.Choose("Отчётность");
+				Ui.Choose("Баланс");
+			});
+			Assert.Equal(new[] { "Ваш баланс: \r\n380 руб. 50 коп." }, Boxes.Texts);
+		}
+	}
+}
