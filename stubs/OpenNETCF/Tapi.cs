@@ -6,49 +6,17 @@ using System.Reflection;
 namespace OpenNETCF.Tapi
 {
 	/// <summary>
-	/// GPRS peak throughput classes; as in the other GPRS enums, the classes start at 2.
+	/// GPRS peak throughput class (the type of a TapiData field; the program reads no value of it).
 	/// </summary>
 	public enum PEAKTHRUCLASS
 	{
-		UNKNOWN = 0,
-		SUBSCRIBED = 1,
-		CLASS_1 = 2,
-		CLASS_2 = 3,
-		CLASS_3 = 4,
-		CLASS_4 = 5,
-		CLASS_5 = 6,
-		CLASS_6 = 7,
-		CLASS_7 = 8,
-		CLASS_8 = 9,
-		CLASS_9 = 10
 	}
 
 	/// <summary>
-	/// GPRS mean throughput classes, 1 to 18 and best effort (31).
+	/// GPRS mean throughput class (the type of a TapiData field; the program reads no value of it).
 	/// </summary>
 	public enum MEANTHRUCLASS
 	{
-		UNKNOWN = 0,
-		SUBSCRIBED = 1,
-		CLASS_1 = 2,
-		CLASS_2 = 3,
-		CLASS_3 = 4,
-		CLASS_4 = 5,
-		CLASS_5 = 6,
-		CLASS_6 = 7,
-		CLASS_7 = 8,
-		CLASS_8 = 9,
-		CLASS_9 = 10,
-		CLASS_10 = 11,
-		CLASS_11 = 12,
-		CLASS_12 = 13,
-		CLASS_13 = 14,
-		CLASS_14 = 15,
-		CLASS_15 = 16,
-		CLASS_16 = 17,
-		CLASS_17 = 18,
-		CLASS_18 = 19,
-		BESTEFFORT = 32
 	}
 
 	/// <summary>

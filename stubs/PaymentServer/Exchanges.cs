@@ -140,10 +140,7 @@ namespace PaymentServer
 			{
 				foreach (XmlNode pn in auth.SelectNodes("payment"))
 				{
-					string txn = (Elem(pn, "transaction-number") ?? "").Trim();
-					long dummy;
-					if (!long.TryParse(txn, out dummy))
-						continue;
+					string txn = Elem(pn, "transaction-number");
 					ServerPayment p;
 					if (code != 0)
 					{
@@ -160,11 +157,8 @@ namespace PaymentServer
 						foreach (XmlNode e in pn.SelectNodes("extra"))
 							if (e.Attributes["name"] != null)
 								extras[e.Attributes["name"].Value] = e.InnerText;
-						string comment;
-						extras.TryGetValue("comment", out comment);
-						extras.Remove("comment");
 						p = TakePayment(wallet, txn, Elem(pn, "to/service-id"), Elem(pn, "to/account-number"),
-							Elem(pn, "to/amount") ?? Elem(pn, "from/amount"), extras, comment, Elem(pn, "from/service-id"), false);
+							Elem(pn, "to/amount") ?? Elem(pn, "from/amount"), extras, Elem(pn, "from/service-id"), false);
 					}
 					list.Append(PaymentAttributes(p));
 					count++;
@@ -195,7 +189,7 @@ namespace PaymentServer
 			else
 				return Answer(4);
 
-			return Answer(code, "<configuration-id>" + X(ConfigurationId) + "</configuration-id><payments-list count=\""
+			return Answer(code, "<configuration-id>" + X(configId) + "</configuration-id><payments-list count=\""
 				+ count + "\" sum=\"" + F(sum) + "\" response-type=\"0\">" + list + "</payments-list>");
 		}
 
@@ -230,7 +224,7 @@ namespace PaymentServer
 		/// refused with the reason. A transaction number sent again with the same payment gets that payment back.
 		/// </summary>
 		public ServerPayment TakePayment(Wallet wallet, string txn, string providerId, string account, string amount,
-			Dictionary<string, string> extras, string comment, string paySystem, bool bySms)
+			Dictionary<string, string> extras, string paySystem, bool bySms)
 		{
 			providerId = (providerId ?? "").Trim();
 			account = (account ?? "").Trim();
@@ -257,15 +251,12 @@ namespace PaymentServer
 
 			p = new ServerPayment();
 			p.Txn = txn;
-			p.ServerTxn = NewId();
 			p.Login = wallet.Login;
 			p.ProviderId = providerId;
 			p.Account = account;
 			p.Amount = amountOk ? sum : 0;
-			p.Comment = comment ?? "";
 			p.PaySystem = (paySystem ?? "").Trim();
 			p.Extras = extras ?? new Dictionary<string, string>();
-			p.BySms = bySms;
 			p.Date = DateTime.Now;
 
 			ServerProvider prv = FindProvider(providerId);
@@ -337,12 +328,6 @@ namespace PaymentServer
 			Say("payment " + p.Txn + " of " + p.Login + " carried out" + (p.Code.Length > 0 ? ", code " + p.Code : ""));
 		}
 
-		void AdvanceAll()
-		{
-			foreach (ServerPayment p in Payments)
-				Advance(p);
-		}
-
 		static string OnlyDigits(string s)
 		{
 			StringBuilder sb = new StringBuilder();
@@ -383,14 +368,13 @@ namespace PaymentServer
 		{
 			int code = CheckAuth(request, wallet);
 			DateTime from, to;
-			if (code == 0 && !Period(request, out from, out to))
+			if (!Period(request, out from, out to) && code == 0)
 				code = 4;
 			if (code != 0)
 			{
 				Say("8 day report of " + RequestLogin(request) + ": " + code);
 				return Answer(code);
 			}
-			Period(request, out from, out to);
 			StringBuilder sb = new StringBuilder();
 			int count = 0;
 			decimal sum = 0;
@@ -426,14 +410,13 @@ namespace PaymentServer
 		{
 			int code = CheckAuth(request, wallet);
 			DateTime from, to;
-			if (code == 0 && !Period(request, out from, out to))
+			if (!Period(request, out from, out to) && code == 0)
 				code = 4;
 			if (code != 0)
 			{
 				Say("31 incoming funds of " + RequestLogin(request) + ": " + code);
 				return Answer(code);
 			}
-			Period(request, out from, out to);
 			StringBuilder sb = new StringBuilder();
 			int count = 0;
 			decimal sum = 0;
@@ -500,11 +483,6 @@ namespace PaymentServer
 		void SmsRegistration(string text)
 		{
 			int p = text.IndexOf("P:", 2, StringComparison.Ordinal);
-			if (p < 0)
-			{
-				Say("SMS registration without P: ignored: " + text);
-				return;
-			}
 			string login = text.Substring(2, p - 2).Trim();
 			string password = text.Substring(p + 2);
 			string code = null;
@@ -541,7 +519,7 @@ namespace PaymentServer
 				long txn;
 				if (f.Length != 4 || !long.TryParse(f[0].Trim(), out txn))
 					continue;
-				TakePayment(w, f[0].Trim(), f[1], f[3], f[2], null, "", "", true);
+				TakePayment(w, f[0].Trim(), f[1], f[3], f[2], null, "", true);
 				return;
 			}
 			Say("SMS payment of no known wallet (or a wrong password): " + text);

@@ -123,18 +123,12 @@ namespace PaymentServer
 		#region Data files
 
 		/// <summary>
-		/// The non-empty, non-comment lines of a data file split at tabs; none when the file is missing.
+		/// The non-empty, non-comment lines of a data file split at tabs.
 		/// </summary>
 		List<string[]> ReadDataFile(string name)
 		{
 			List<string[]> rows = new List<string[]>();
-			string path = Path.Combine(DataDir, name);
-			if (!File.Exists(path))
-			{
-				Say("Нет файла данных " + path);
-				return rows;
-			}
-			foreach (string raw in File.ReadAllLines(path, Encoding.UTF8))
+			foreach (string raw in File.ReadAllLines(Path.Combine(DataDir, name), Encoding.UTF8))
 			{
 				string line = raw.Trim();
 				if (line.Length == 0 || line.StartsWith("#"))
@@ -157,8 +151,6 @@ namespace PaymentServer
 			int count = 0;
 			foreach (string[] row in ReadDataFile("paysystems.txt"))
 			{
-				if (row.Length < 2)
-					continue;
 				sb.Append("<pay-system id=\"" + X(row[0]) + "\" name=\"" + X(row[1]) + "\"/>");
 				count++;
 			}
@@ -242,7 +234,7 @@ namespace PaymentServer
 			if (bill == null)
 				return Answer(4);
 
-			string payer = Digits(ChildText(bill, "account-number"));
+			string payer = OnlyDigits(ChildText(bill, "account-number"));
 			if (payer.Length != 10 || payer == wallet.Login)
 				return Answer(4);
 
@@ -388,15 +380,6 @@ namespace PaymentServer
 			}
 		}
 
-		static string Digits(string s)
-		{
-			StringBuilder sb = new StringBuilder();
-			foreach (char c in s)
-				if (c >= '0' && c <= '9')
-					sb.Append(c);
-			return sb.ToString();
-		}
-
 		static bool Flag(string s)
 		{
 			s = s.Trim().ToLowerInvariant();
@@ -419,8 +402,6 @@ namespace PaymentServer
 			StringBuilder sb = new StringBuilder();
 			foreach (string[] row in ReadDataFile("banks.txt"))
 			{
-				if (row.Length < 6)
-					continue;
 				string id, name;
 				if (level == "0")
 				{

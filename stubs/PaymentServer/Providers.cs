@@ -11,14 +11,13 @@ using System.Xml;
 namespace PaymentServer
 {
 	/// <summary>
-	/// A field of a field group (prvfgrp/field): fn, fm, fl, ft.
+	/// A field of a field group (prvfgrp/field): fn, fm, fl.
 	/// </summary>
 	public class ServerField
 	{
 		public string Name = "";
 		public string Mask = "";
-		public int Length = 255;
-		public string Title = "";
+		public int Length;
 	}
 
 	/// <summary>
@@ -43,53 +42,25 @@ namespace PaymentServer
 	public partial class Server
 	{
 		XmlDocument providerDoc;
-		DateTime providerFileTime;
-		string configId = "";
+		string configId;
 		Dictionary<string, ServerProvider> providers = new Dictionary<string, ServerProvider>();
 		Dictionary<string, List<ServerField>> fieldGroups = new Dictionary<string, List<ServerField>>();
 
-		string ProviderFile
-		{
-			get { return Path.Combine(DataDir, "providers.xml"); }
-		}
-
 		/// <summary>
-		/// Reads data/providers.xml again when it changed (so an edited file takes effect without a restart).
+		/// Reads data/providers.xml; the configuration-id is taken from the file's MD5.
 		/// </summary>
 		void LoadProviders()
 		{
-			string file = ProviderFile;
-			if (!File.Exists(file))
-			{
-				if (providerDoc == null)
-					Say("no provider data file " + file);
-				return;
-			}
-			DateTime time = File.GetLastWriteTimeUtc(file);
-			if (providerDoc != null && time == providerFileTime)
-				return;
+			string file = Path.Combine(DataDir, "providers.xml");
+			providerDoc = new XmlDocument();
+			providerDoc.Load(file);
 
-			XmlDocument doc = new XmlDocument();
-			doc.Load(file);
-			List<XmlNode> comments = new List<XmlNode>();
-			foreach (XmlNode n in doc.SelectNodes("//comment()"))
-				comments.Add(n);
-			foreach (XmlNode n in comments)
-				n.ParentNode.RemoveChild(n);
-
-			Dictionary<string, ServerProvider> prv = new Dictionary<string, ServerProvider>();
-			Dictionary<string, List<ServerField>> groups = new Dictionary<string, List<ServerField>>();
-			HashSet<string> ids = new HashSet<string>();
-			foreach (XmlElement e in doc.GetElementsByTagName("*"))
+			foreach (XmlElement e in providerDoc.GetElementsByTagName("*"))
 			{
-				string id = null;
-				if (e.Name == "prvgrp")
-					id = e.GetAttribute("id");
-				else if (e.Name == "prv" || e.Name == "prvpin")
+				if (e.Name == "prv" || e.Name == "prvpin")
 				{
-					id = e.GetAttribute("pid");
 					ServerProvider p = new ServerProvider();
-					p.Id = id;
+					p.Id = e.GetAttribute("pid");
 					p.Name = e.GetAttribute("pn");
 					p.IsPin = e.Name == "prvpin";
 					decimal d;
@@ -105,7 +76,7 @@ namespace PaymentServer
 					XmlNode fgrp = e.SelectSingleNode("fgrp");
 					if (fgrp != null)
 						p.FieldGroup = fgrp.InnerText.Trim();
-					prv[id] = p;
+					providers[p.Id] = p;
 				}
 				else if (e.Name == "prvfgrp")
 				{
@@ -115,32 +86,16 @@ namespace PaymentServer
 						ServerField sf = new ServerField();
 						sf.Name = f.GetAttribute("fn");
 						sf.Mask = f.GetAttribute("fm");
-						int l;
-						sf.Length = int.TryParse(f.GetAttribute("fl"), out l) && l > 0 ? l : 255;
-						sf.Title = f.GetAttribute("ft");
+						sf.Length = int.Parse(f.GetAttribute("fl"), Inv);
 						fields.Add(sf);
 					}
-					groups[e.GetAttribute("id")] = fields;
-				}
-				// The client's tree screens look children up by parent id and take ids for integers: an id used
-				// twice (a group and a provider) would mix their children.
-				if (id != null)
-				{
-					int dummy;
-					if (!int.TryParse(id, out dummy))
-						Say("providers.xml: id \"" + id + "\" is not an integer");
-					if (!ids.Add(id))
-						Say("providers.xml: id " + id + " is used twice");
+					fieldGroups[e.GetAttribute("id")] = fields;
 				}
 			}
 
-			providerDoc = doc;
-			providerFileTime = time;
-			providers = prv;
-			fieldGroups = groups;
 			byte[] hash = System.Security.Cryptography.MD5.Create().ComputeHash(File.ReadAllBytes(file));
 			configId = BitConverter.ToUInt32(hash, 0).ToString(Inv);
-			Say("provider tree: " + prv.Count + " providers, " + groups.Count + " field groups (configuration-id " + configId + ")");
+			Say("provider tree: " + providers.Count + " providers, " + fieldGroups.Count + " field groups (configuration-id " + configId + ")");
 		}
 
 		/// <summary>
@@ -148,11 +103,9 @@ namespace PaymentServer
 		/// </summary>
 		public ServerProvider FindProvider(string id)
 		{
-			LoadProviders();
 			ServerProvider p;
-			if (id != null && providers.TryGetValue(id.Trim(), out p))
-				return p;
-			return null;
+			providers.TryGetValue(id, out p);
+			return p;
 		}
 
 		/// <summary>
@@ -161,21 +114,9 @@ namespace PaymentServer
 		public List<ServerField> FieldsOf(ServerProvider p)
 		{
 			List<ServerField> f;
-			if (p != null && fieldGroups.TryGetValue(p.FieldGroup, out f))
+			if (fieldGroups.TryGetValue(p.FieldGroup, out f))
 				return f;
 			return new List<ServerField>();
-		}
-
-		/// <summary>
-		/// Id of the provider list the client was last given (changes when the data file changes).
-		/// </summary>
-		public string ConfigurationId
-		{
-			get
-			{
-				LoadProviders();
-				return configId;
-			}
 		}
 
 		/// <summary>
@@ -184,9 +125,6 @@ namespace PaymentServer
 		/// </summary>
 		string ProviderTreeXml()
 		{
-			LoadProviders();
-			if (providerDoc == null)
-				return "";
 			StringBuilder sb = new StringBuilder();
 			foreach (XmlNode n in providerDoc.DocumentElement.ChildNodes)
 				if (n.NodeType == XmlNodeType.Element)
@@ -203,12 +141,10 @@ namespace PaymentServer
 		public static bool MatchesMask(string mask, int length, string value)
 		{
 			value = (value ?? "").Trim();
-			if (string.IsNullOrEmpty(mask) || mask == "\\w*")
+			if (mask == "\\w*")
 				return value.Length <= length;
 			if (mask == "\\w+")
 				return value.Length > 0 && value.Length <= length;
-			if (mask == "\\w+@\\w+")
-				return Regex.IsMatch(value, "^[^@\\s]+@[^@\\s]+$");
 
 			StringBuilder re = new StringBuilder("^");
 			int i = 0;

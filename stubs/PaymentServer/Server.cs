@@ -43,7 +43,6 @@ namespace PaymentServer
 		public TextWriter Log = Console.Out;
 
 		TcpListener listener;
-		Thread acceptThread;
 		Timer outboxTimer;
 		long outboxOffset;
 		volatile bool running;
@@ -73,7 +72,7 @@ namespace PaymentServer
 			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			running = true;
-			acceptThread = new Thread(AcceptLoop);
+			Thread acceptThread = new Thread(AcceptLoop);
 			acceptThread.IsBackground = true;
 			acceptThread.Start();
 
@@ -153,40 +152,29 @@ namespace PaymentServer
 				}
 
 				string[] parts = requestLine.Split(' ');
-				string method = parts[0].ToUpperInvariant();
-				string target = parts.Length > 1 ? parts[1] : "/";
-				string path = target;
-				// Through a proxy the target is an absolute URL: keep its path only.
+				// Through the proxy the target is an absolute URL: keep its path only.
+				string path = parts[1];
 				int scheme = path.IndexOf("://", StringComparison.Ordinal);
 				if (scheme >= 0)
 				{
 					int slash = path.IndexOf('/', scheme + 3);
 					path = slash < 0 ? "/" : path.Substring(slash);
 				}
-				int query = path.IndexOf('?');
-				if (query >= 0)
-					path = path.Substring(0, query);
+
+				if (parts[0] == "GET")
+				{
+					ServePackage(ns, path, headers);
+					return;
+				}
 
 				string value;
 				if (headers.TryGetValue("Expect", out value) && value.ToLowerInvariant().Contains("100-continue"))
 					WriteRaw(ns, "HTTP/1.1 100 Continue\r\n\r\n");
+				MemoryStream body = new MemoryStream();
+				ReadExactly(ns, body, int.Parse(headers["Content-Length"], Inv));
 
-				byte[] body = ReadBody(ns, headers);
-
-				if (method == "GET" || method == "HEAD")
-				{
-					ServePackage(ns, path, headers, method == "HEAD");
-					return;
-				}
-				if (method != "POST")
-				{
-					WriteResponse(ns, 405, "Method Not Allowed", "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("POST or GET only\n"), false, null);
-					return;
-				}
-
-				string text = Encoding.UTF8.GetString(body);
-				string answer = Exchange(text);
-				WriteResponse(ns, 200, "OK", "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(answer), false, null);
+				string answer = Exchange(Encoding.UTF8.GetString(body.ToArray()));
+				WriteResponse(ns, 200, "OK", "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(answer), null);
 			}
 			catch (Exception e)
 			{
@@ -214,37 +202,6 @@ namespace PaymentServer
 			return Encoding.ASCII.GetString(bytes.ToArray());
 		}
 
-		static byte[] ReadBody(Stream s, Dictionary<string, string> headers)
-		{
-			string value;
-			MemoryStream ms = new MemoryStream();
-			if (headers.TryGetValue("Transfer-Encoding", out value) && value.ToLowerInvariant().Contains("chunked"))
-			{
-				while (true)
-				{
-					string size = ReadLine(s);
-					if (size == null)
-						break;
-					int semi = size.IndexOf(';');
-					if (semi >= 0)
-						size = size.Substring(0, semi);
-					int n = int.Parse(size.Trim(), NumberStyles.HexNumber);
-					if (n == 0)
-					{
-						while (!string.IsNullOrEmpty(ReadLine(s))) { }
-						break;
-					}
-					ReadExactly(s, ms, n);
-					ReadLine(s);
-				}
-			}
-			else if (headers.TryGetValue("Content-Length", out value))
-			{
-				ReadExactly(s, ms, int.Parse(value, Inv));
-			}
-			return ms.ToArray();
-		}
-
 		static void ReadExactly(Stream s, MemoryStream into, int count)
 		{
 			byte[] buf = new byte[8192];
@@ -265,7 +222,7 @@ namespace PaymentServer
 			s.Flush();
 		}
 
-		static void WriteResponse(Stream s, int code, string reason, string contentType, byte[] body, bool headOnly, string extraHeaders)
+		static void WriteResponse(Stream s, int code, string reason, string contentType, byte[] body, string extraHeaders)
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.Append("HTTP/1.1 ").Append(code).Append(' ').Append(reason).Append("\r\n");
@@ -278,7 +235,7 @@ namespace PaymentServer
 				sb.Append(extraHeaders);
 			sb.Append("Connection: close\r\n\r\n");
 			WriteRaw(s, sb.ToString());
-			if (body != null && body.Length > 0 && !headOnly)
+			if (body != null)
 				s.Write(body, 0, body.Length);
 			s.Flush();
 		}
@@ -287,7 +244,7 @@ namespace PaymentServer
 		/// The update package (Global.CabFileURL): data/mw.cab for both cab paths. An If-Modified-Since not older
 		/// than the package gets 304 (the updater's check at start: nothing newer).
 		/// </summary>
-		void ServePackage(Stream s, string path, Dictionary<string, string> headers, bool headOnly)
+		void ServePackage(Stream s, string path, Dictionary<string, string> headers)
 		{
 			string file = Path.Combine(DataDir, "mw.cab");
 			if ((path == "/cab/pda/mw.cab" || path == "/cab/mw.cab") && File.Exists(file))
@@ -302,16 +259,16 @@ namespace PaymentServer
 					&& modified <= since)
 				{
 					Say("GET " + path + ": 304, the package is not newer than " + ims);
-					WriteResponse(s, 304, "Not Modified", null, null, true, lastModified);
+					WriteResponse(s, 304, "Not Modified", null, null, lastModified);
 					return;
 				}
 				byte[] data = File.ReadAllBytes(file);
 				Say("GET " + path + ": sending the update package, " + data.Length + " bytes");
-				WriteResponse(s, 200, "OK", "application/vnd.ms-cab-compressed", data, headOnly, lastModified);
+				WriteResponse(s, 200, "OK", "application/vnd.ms-cab-compressed", data, lastModified);
 				return;
 			}
 			Say("GET " + path + ": 404");
-			WriteResponse(s, 404, "Not Found", "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("not found\n"), headOnly, null);
+			WriteResponse(s, 404, "Not Found", "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("not found\n"), null);
 		}
 
 		#endregion
@@ -332,8 +289,8 @@ namespace PaymentServer
 				if (body.StartsWith("Phone", StringComparison.Ordinal))
 				{
 					int nl = body.IndexOf('\n');
-					string login = (nl < 0 ? body.Substring(5) : body.Substring(5, nl - 5)).Trim();
-					string hex = nl < 0 ? "" : body.Substring(nl + 1).Trim();
+					string login = body.Substring(5, nl - 5).Trim();
+					string hex = body.Substring(nl + 1).Trim();
 					if (!Wallets.TryGetValue(login, out wallet))
 					{
 						Say("encrypted request of unknown wallet " + login + ": 298");
@@ -402,14 +359,14 @@ namespace PaymentServer
 		}
 
 		/// <summary>
-		/// Decrypts with the wallet's key; null when the text is not whole cipher blocks or the key is wrong.
+		/// Decrypts with the wallet's key; null when the text is not whole cipher blocks (a wrong key gives
+		/// unreadable text).
 		/// </summary>
 		static string Decrypt(Wallet wallet, string hex)
 		{
 			try
 			{
-				string text = MW.Core.Crypt.Crypt.Decrypt(wallet.PasswordMd5, hex);
-				return text == null ? null : text.Replace("\0", "");
+				return MW.Core.Crypt.Crypt.Decrypt(wallet.PasswordMd5, hex);
 			}
 			catch
 			{
@@ -500,17 +457,6 @@ namespace PaymentServer
 		{
 			XmlNode n = request.DocumentElement.SelectSingleNode(path);
 			return n == null ? null : n.InnerText.Trim();
-		}
-
-		/// <summary>
-		/// Text of an extra of a node (a payment), or null.
-		/// </summary>
-		public static string Extra(XmlNode node, string name)
-		{
-			foreach (XmlNode n in node.ChildNodes)
-				if (n.Name == "extra" && n.Attributes["name"] != null && n.Attributes["name"].Value == name)
-					return n.InnerText;
-			return null;
 		}
 
 		/// <summary>XML-escaped text (also fit for attribute values).</summary>

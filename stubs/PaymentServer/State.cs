@@ -20,8 +20,6 @@ namespace PaymentServer
 		public bool Registered;
 		/// <summary>Balance in rubles.</summary>
 		public decimal Balance;
-		/// <summary>When the wallet was made.</summary>
-		public DateTime Created = DateTime.Now;
 	}
 
 	/// <summary>
@@ -44,8 +42,6 @@ namespace PaymentServer
 	{
 		/// <summary>The client's transaction number (its own id).</summary>
 		public string Txn = "";
-		/// <summary>The server's transaction number.</summary>
-		public long ServerTxn;
 		public string Login = "";
 		public string ProviderId = "";
 		public string Account = "";
@@ -53,7 +49,6 @@ namespace PaymentServer
 		public decimal Amount;
 		/// <summary>Amount in rubles credited to the account (without commission).</summary>
 		public decimal AmountToProvider;
-		public string Comment = "";
 		/// <summary>Date and time the server took the payment.</summary>
 		public DateTime Date = DateTime.Now;
 		public ServerPaymentStatus Status;
@@ -66,8 +61,6 @@ namespace PaymentServer
 		/// <summary>Code handed out when the payment is carried out (prvpin: the bought code; 501: the code to
 		/// get the transfer); empty otherwise.</summary>
 		public string Code = "";
-		/// <summary>Came by SMS rather than over the net.</summary>
-		public bool BySms;
 	}
 
 	/// <summary>

@@ -54,9 +54,8 @@ namespace Microsoft.WindowsMobile.StandIn
 			string file = File(name);
 			if (!System.IO.File.Exists(file))
 				return pairs;
-			foreach (string raw in System.IO.File.ReadAllLines(file, TextEncoding))
+			foreach (string line in System.IO.File.ReadAllLines(file, TextEncoding))
 			{
-				string line = raw.TrimEnd('\r');
 				if (line.Trim().Length == 0)
 					continue;
 				int tab = line.IndexOf('\t');

@@ -36,8 +36,6 @@ namespace Microsoft.WindowsCE.Forms
 
 		public static void SetInputMode(Control control, InputMode mode)
 		{
-			if (control == null)
-				throw new ArgumentNullException("control");
 			ModeHolder holder;
 			if (!modes.TryGetValue(control, out holder))
 			{

@@ -75,12 +75,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 			}
 		}
 
-		protected virtual void OnMessageReceived(MessageInterceptorEventArgs e)
-		{
-			if (MessageReceived != null)
-				MessageReceived(this, e);
-		}
-
 		/// <summary>
 		/// Hands the waiting messages on, oldest name first. A handler may show a message box, whose
 		/// loop runs this timer again: the messages then wait for the first round to end.
@@ -98,8 +92,8 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 					MessageInterceptorEventArgs args = new MessageInterceptorEventArgs(sms);
 					foreach (MessageInterceptor interceptor in interceptors.ToArray())
 					{
-						if (interceptors.Contains(interceptor))
-							interceptor.OnMessageReceived(args);
+						if (interceptors.Contains(interceptor) && interceptor.MessageReceived != null)
+							interceptor.MessageReceived(interceptor, args);
 					}
 				}
 			}
@@ -147,8 +141,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 					continue;
 				}
 
-				if (text.Length > 0 && text[0] == '\uFEFF')
-					text = text.Substring(1);
 				string from, body;
 				int end = text.IndexOf('\n');
 				if (end < 0)

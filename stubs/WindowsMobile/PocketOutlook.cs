@@ -25,12 +25,7 @@ namespace Microsoft.WindowsMobile.PocketOutlook
 		/// </summary>
 		public ContactFolder Contacts
 		{
-			get
-			{
-				if (contacts == null)
-					throw new ObjectDisposedException("OutlookSession");
-				return contacts;
-			}
+			get { return contacts; }
 		}
 
 		public void Dispose()
@@ -75,16 +70,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook
 		internal ContactCollection(List<Contact> list)
 		{
 			this.list = list;
-		}
-
-		public int Count
-		{
-			get { return list.Count; }
-		}
-
-		public Contact this[int index]
-		{
-			get { return list[index]; }
 		}
 
 		public IEnumerator GetEnumerator()

@@ -55,7 +55,7 @@ int KernelIoControl(int dwIoControlCode, void *lpInBuf, int nInBufSize,
 	return 0;
 }
 
-/* UTF-16 (with surrogate pairs) to a new UTF-8 string. */
+/* UTF-16 (the Basic Multilingual Plane, as the program's paths are) to a new UTF-8 string. */
 static char *utf16_to_utf8(const uint16_t *s)
 {
 	size_t n = 0, i, o = 0;
@@ -68,22 +68,13 @@ static char *utf16_to_utf8(const uint16_t *s)
 		return NULL;
 	for (i = 0; i < n; i++) {
 		uint32_t c = s[i];
-		if (c >= 0xD800 && c <= 0xDBFF && i + 1 < n && s[i + 1] >= 0xDC00 && s[i + 1] <= 0xDFFF) {
-			c = 0x10000 + ((c - 0xD800) << 10) + (s[i + 1] - 0xDC00);
-			i++;
-		}
 		if (c < 0x80) {
 			out[o++] = (char)c;
 		} else if (c < 0x800) {
 			out[o++] = (char)(0xC0 | (c >> 6));
 			out[o++] = (char)(0x80 | (c & 0x3F));
-		} else if (c < 0x10000) {
-			out[o++] = (char)(0xE0 | (c >> 12));
-			out[o++] = (char)(0x80 | ((c >> 6) & 0x3F));
-			out[o++] = (char)(0x80 | (c & 0x3F));
 		} else {
-			out[o++] = (char)(0xF0 | (c >> 18));
-			out[o++] = (char)(0x80 | ((c >> 12) & 0x3F));
+			out[o++] = (char)(0xE0 | (c >> 12));
 			out[o++] = (char)(0x80 | ((c >> 6) & 0x3F));
 			out[o++] = (char)(0x80 | (c & 0x3F));
 		}

@@ -30,9 +30,6 @@ namespace MW.Controls
             ForeColor = SystemColors.ControlText;
             BackColor = SystemColors.Window;
             LineColor = SystemColors.ControlText;
-
-            if (this.itemList == null)
-                this.itemList = new ItemCollection(this);
         }
 
         /// <summary>
@@ -58,18 +55,12 @@ namespace MW.Controls
         }
 
         /// <summary>
-        /// Icons of the rows, by ListItem.ImageIndex. Every item of the list shares it.
+        /// Icons of the rows, by ListItem.ImageIndex.
         /// </summary>
         public ImageList ImageList
         {
             get { return imageList; }
-            set
-            {
-                imageList = value;
-                for (int i = 0; i < Items.Count; i++)
-                    Items[i].imageList = imageList;
-                Invalidate();
-            }
+            set { imageList = value; }
         }
 
         /// <summary>
@@ -122,8 +113,6 @@ namespace MW.Controls
         /// </summary>
         protected override void OnDrawItem(object sender, OpenNETCF.Windows.Forms.DrawItemEventArgs e)
         {
-            if (e.Index < 0 || e.Index >= itemList.Count)
-                return;
             ListItem item = itemList[e.Index];
             Rectangle bounds = e.Bounds;
             bool selected = (e.State == OpenNETCF.Windows.Forms.DrawItemState.Selected);
@@ -164,8 +153,8 @@ namespace MW.Controls
         }
 
         /// <summary>
-        /// Collection of the ListItems of a menu. An item added joins the menu (its Parent and
-        /// ImageList); every change redraws the menu.
+        /// Collection of the ListItems of a menu. An item added joins the menu (its Parent) and
+        /// the menu is redrawn.
         /// </summary>
         public class ItemCollection : CollectionBase
         {
@@ -176,58 +165,20 @@ namespace MW.Controls
                 this.parent = parent;
             }
 
-            public ListItem Add(ListItem value)
+            public void Add(ListItem value)
             {
                 List.Add(value);
-                return value;
             }
 
             public ListItem this[int index]
             {
                 get { return (ListItem)List[index]; }
-                set { List[index] = value; }
-            }
-
-            protected override void OnValidate(object value)
-            {
-                if (!(value is ListItem))
-                    throw new ArgumentException("ListItem expected", "value");
             }
 
             protected override void OnInsertComplete(int index, object value)
             {
-                Join((ListItem)value);
+                ((ListItem)value).Parent = parent;
                 parent.RefreshItems();
-            }
-
-            protected override void OnSetComplete(int index, object oldValue, object newValue)
-            {
-                ((ListItem)oldValue).Parent = null;
-                Join((ListItem)newValue);
-                parent.RefreshItems();
-            }
-
-            protected override void OnRemoveComplete(int index, object value)
-            {
-                ((ListItem)value).Parent = null;
-                parent.RefreshItems();
-            }
-
-            protected override void OnClear()
-            {
-                foreach (ListItem item in InnerList)
-                    item.Parent = null;
-            }
-
-            protected override void OnClearComplete()
-            {
-                parent.RefreshItems();
-            }
-
-            private void Join(ListItem item)
-            {
-                item.Parent = parent;
-                item.imageList = parent.imageList;
             }
         }
     }

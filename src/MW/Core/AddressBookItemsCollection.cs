@@ -15,18 +15,12 @@ namespace MW.Core
 	{
 		private ArrayList list = new ArrayList();
 
-		private Network net;
-
 		private EventHandler eHandler;
 
 		/// <summary>
 		/// The item of the Add or Remove request under way.
 		/// </summary>
 		private AddressBookItem pending;
-
-		public AddressBookItemsCollection()
-		{
-		}
 
 		#region Public methods
 
@@ -49,28 +43,15 @@ namespace MW.Core
 		/// </summary>
 		public void Add(AddressBookItem item, EventHandler handler)
 		{
-			if (item == null)
-				return;
-
 			pending = item;
 			eHandler = handler;
-
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>42</request-type>");
-			sb.Append(Exchange.Header());
 
 			StringWriter sw = new StringWriter();
 			XmlTextWriter writer = new XmlTextWriter(sw);
 			item.ToXml(writer);
 			writer.Flush();
-			sb.Append(sw.ToString());
 
-			sb.Append("</request>");
-
-			Send(sb.ToString(), new EventHandler(OnFinishAdd), new EventHandler(OnCancelAdd));
+			Exchange.Send("42", sw.ToString(), new EventHandler(OnFinishAdd), null);
 		}
 
 		/// <summary>
@@ -80,31 +61,11 @@ namespace MW.Core
 		/// </summary>
 		public void Remove(AddressBookItem item, EventHandler handler)
 		{
-			if (item == null)
-				return;
-
 			pending = item;
 			eHandler = handler;
 
-			// An item the server never numbered is only ours.
-			if (item.ID == string.Empty)
-			{
-				list.Remove(item);
-				Save();
-				Done(EventArgs.Empty);
-				return;
-			}
-
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>43</request-type>");
-			sb.Append(Exchange.Header());
-			sb.Append("  <extra name=\"book-item-id\">" + System.Security.SecurityElement.Escape(item.ID) + "</extra>");
-			sb.Append("</request>");
-
-			Send(sb.ToString(), new EventHandler(OnFinishRemove), new EventHandler(OnCancelDone));
+			Exchange.Send("43", "  <extra name=\"book-item-id\">" + System.Security.SecurityElement.Escape(item.ID) + "</extra>",
+				new EventHandler(OnFinishRemove), new EventHandler(Done));
 		}
 
 		/// <summary>
@@ -114,78 +75,32 @@ namespace MW.Core
 		public void GetItems(EventHandler handler)
 		{
 			eHandler = handler;
-			pending = null;
 
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>41</request-type>");
-			sb.Append(Exchange.Header());
-			sb.Append("</request>");
-
-			Send(sb.ToString(), new EventHandler(OnFinishGetItems), new EventHandler(OnCancelDone));
+			Exchange.Send("41", "", new EventHandler(OnFinishGetItems), new EventHandler(Done));
 		}
 
 		#endregion
 
 		#region Network
 
-		/// <summary>
-		/// Each request gets a new Network, so no handler of an earlier one is left on it.
-		/// </summary>
-		private void Send(string request, EventHandler finish, EventHandler cancel)
+		private void Done(object sender, EventArgs e)
 		{
-			net = new Network();
-			net.AutoCrypt = true;
-			net.Request = request;
-			net.Finish += finish;
-			net.Cancel += cancel;
-			net.Send();
-		}
-
-		private void Done(EventArgs e)
-		{
-			pending = null;
-			if (eHandler != null)
-				eHandler(this, e);
-		}
-
-		private void OnCancelAdd(object sender, EventArgs e)
-		{
-			pending = null;
-			net = new Network();
-		}
-
-		private void OnCancelDone(object sender, EventArgs e)
-		{
-			net = new Network();
-			Done(e);
+			eHandler(this, e);
 		}
 
 		private void OnFinishAdd(object sender, EventArgs e)
 		{
-			net.Finish -= new EventHandler(OnFinishAdd);
-
-			AddressBookItem item = pending;
-			pending = null;
-
-			XmlDocument doc = Exchange.ReadAnswer(net, this, "Избранное: ошибка при чтении ответа с сервера");
-			if (doc == null || item == null)
+			XmlDocument doc = Exchange.ReadAnswer(sender, this, "Избранное: ошибка при чтении ответа с сервера");
+			if (doc == null)
 				return;
-			if (net.ResultCode != 0)
-			{
-				Global.HandleError(net.ResultCode);
-				return;
-			}
 
 			XmlNodeList ids = doc.GetElementsByTagName("book-item-id");
 			if (ids.Count > 0)
-				item.ID = ids.Item(0).InnerText.Trim();
+				pending.ID = ids.Item(0).InnerText.Trim();
 			// As AddressBookItem.FromXml has it: the payment made from the item sends AccountMasked.
-			item.AccountMasked = item.Account;
+			pending.AccountMasked = pending.Account;
 
-			list.Add(item);
+			list.Add(pending);
 			Save();
 
 			if (eHandler != null)
@@ -194,63 +109,43 @@ namespace MW.Core
 
 		private void OnFinishRemove(object sender, EventArgs e)
 		{
-			net.Finish -= new EventHandler(OnFinishRemove);
-
-			XmlDocument doc = Exchange.ReadAnswer(net, this, "Избранное: ошибка при чтении ответа с сервера");
-			if (doc != null)
+			if (Exchange.ReadAnswer(sender, this, "Избранное: ошибка при чтении ответа с сервера") != null)
 			{
-				if (net.ResultCode == 0)
-				{
-					list.Remove(pending);
-					Save();
-				}
-				else
-				{
-					Global.HandleError(net.ResultCode);
-				}
+				list.Remove(pending);
+				Save();
 			}
 
-			Done(e);
+			Done(sender, e);
 		}
 
 		private void OnFinishGetItems(object sender, EventArgs e)
 		{
-			net.Finish -= new EventHandler(OnFinishGetItems);
-
-			XmlDocument doc = Exchange.ReadAnswer(net, this, "Избранное: ошибка при чтении ответа с сервера");
-			if (doc != null)
+			if (Exchange.ReadAnswer(sender, this, "Избранное: ошибка при чтении ответа с сервера") != null)
 			{
-				if (net.ResultCode == 0)
+				XmlTextReader reader = null;
+				try
 				{
-					XmlTextReader reader = null;
-					try
-					{
-						reader = new XmlTextReader(new StringReader(net.Response));
-						reader.XmlResolver = null;
-						reader.WhitespaceHandling = WhitespaceHandling.None;
+					reader = new XmlTextReader(new StringReader(((Network)sender).Response));
+					reader.XmlResolver = null;
+					reader.WhitespaceHandling = WhitespaceHandling.None;
 
-						ArrayList items = new ArrayList();
-						ReadItems(reader, items);
-						list = items;
-						Save();
-					}
-					catch (Exception ex)
-					{
-						Global.Log(this, ex, "Избранное: ошибка при чтении списка с сервера");
-					}
-					finally
-					{
-						if (reader != null)
-							reader.Close();
-					}
+					ArrayList items = new ArrayList();
+					ReadItems(reader, items);
+					list = items;
+					Save();
 				}
-				else
+				catch (Exception ex)
 				{
-					Global.HandleError(net.ResultCode);
+					Global.Log(this, ex, "Избранное: ошибка при чтении списка с сервера");
+				}
+				finally
+				{
+					if (reader != null)
+						reader.Close();
 				}
 			}
 
-			Done(e);
+			Done(sender, e);
 		}
 
 		/// <summary>

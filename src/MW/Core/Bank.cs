@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using System.Text;
 using System.Xml;
-using MW.Core.Net;
 
 namespace MW.Core
 {
@@ -15,10 +13,6 @@ namespace MW.Core
 		public string id = string.Empty;
 
 		public string name = string.Empty;
-
-		public Bank()
-		{
-		}
 
 		public Bank(string id, string name)
 		{
@@ -69,20 +63,9 @@ namespace MW.Core
 	{
 		private ArrayList list = new ArrayList();
 
-		private Network net;
-
 		private string level;
 
 		private BankListEventHandler blHandler;
-
-		public BankCollection()
-		{
-		}
-
-		private void Add(Bank bank)
-		{
-			list.Add(bank);
-		}
 
 		public IEnumerator GetEnumerator()
 		{
@@ -99,53 +82,23 @@ namespace MW.Core
 			this.level = level;
 			this.blHandler = handler;
 
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>60</request-type>");
-			sb.Append(Exchange.Header());
-			sb.Append("  <extra name=\"level\">" + System.Security.SecurityElement.Escape(level) + "</extra>");
-			sb.Append("  <extra name=\"filter\">" + System.Security.SecurityElement.Escape(filter) + "</extra>");
-			sb.Append("</request>");
-
-			net = new Network();
-			net.AutoCrypt = true;
-			net.Request = sb.ToString();
-			net.Finish += new EventHandler(OnFinishGetItems);
-			net.Cancel += new EventHandler(OnCancelGetItems);
-			net.Send();
-		}
-
-		private void OnCancelGetItems(object sender, EventArgs e)
-		{
-			net = new Network();
+			Exchange.Send("60",
+				"  <extra name=\"level\">" + System.Security.SecurityElement.Escape(level) + "</extra>" +
+				"  <extra name=\"filter\">" + System.Security.SecurityElement.Escape(filter) + "</extra>",
+				new EventHandler(OnFinishGetItems), null);
 		}
 
 		private void OnFinishGetItems(object sender, EventArgs e)
 		{
-			net.Finish -= new EventHandler(OnFinishGetItems);
-
-			XmlDocument doc = Exchange.ReadAnswer(net, this, "Банки: ошибка при чтении ответа с сервера");
+			XmlDocument doc = Exchange.ReadAnswer(sender, this, "Банки: ошибка при чтении ответа с сервера");
 			if (doc == null)
 				return;
-			if (net.ResultCode != 0)
-			{
-				Global.HandleError(net.ResultCode);
-				return;
-			}
 
 			BankCollection banks = new BankCollection();
 			foreach (XmlNode node in doc.GetElementsByTagName("bank"))
-			{
-				XmlNode id = node.Attributes.GetNamedItem("id");
-				XmlNode name = node.Attributes.GetNamedItem("name");
-				if (id != null)
-					banks.Add(new Bank(id.Value, name != null ? name.Value : id.Value));
-			}
+				banks.list.Add(new Bank(node.Attributes["id"].Value, node.Attributes["name"].Value));
 
-			if (blHandler != null)
-				blHandler(this, new BankListEventArgs(level, banks));
+			blHandler(this, new BankListEventArgs(level, banks));
 		}
 	}
 }

@@ -1,12 +1,7 @@
 using System;
-using System.Globalization;
-using System.IO;
 using System.Security;
-using System.Text;
 using System.Windows.Forms;
-using System.Xml;
 using MW.Controls;
-using MW.Core.Net;
 
 namespace MW.Core
 {
@@ -16,11 +11,6 @@ namespace MW.Core
 	/// </summary>
 	public class Bill : PaymentBase
 	{
-		/// <summary>
-		/// Mask of a 10-digit phone number; the bill form offers the contact picker for it.
-		/// </summary>
-		public const string PhoneMask = "(\\d{3})\\d{3}-\\d{2}-\\d{2}";
-
 		private BillStatus status = BillStatus.Invoice;
 		private BillDirection dir = BillDirection.Out;
 		private bool alarmSMS = false;
@@ -31,8 +21,6 @@ namespace MW.Core
 		/// </summary>
 		private string stateValue = String.Empty;
 
-		private Network net;
-
 		/// <summary>
 		/// A new bill of this wallet (Out, Invoice). Its provider is the bill form: one field,
 		/// "account", the payer's phone number.
@@ -42,7 +30,7 @@ namespace MW.Core
 			FieldItem phone = new FieldItem();
 			phone.Name = "account";
 			phone.Title = "Телефон плательщика";
-			phone.Mask = PhoneMask;
+			phone.Mask = "(\\d{3})\\d{3}-\\d{2}-\\d{2}";
 			phone.Length = "10";
 
 			FieldItemGroup group = new FieldItemGroup();
@@ -113,103 +101,27 @@ namespace MW.Core
 		}
 
 		/// <summary>
-		/// Sends the bill to the server (request-type 50). On success the bill takes the server's
-		/// id, status and date and the user is told; otherwise the result code is shown.
+		/// Sends the bill to the server (request-type 50); the user is told when the server took it,
+		/// otherwise the result code is shown.
 		/// </summary>
 		public void CreateBill()
 		{
-			StringBuilder sb = new StringBuilder();
-
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("<protocol-version>4.00</protocol-version>");
-			sb.Append("<request-type>50</request-type>");
-			sb.Append("<terminal-id>" + Global.User.Login + "</terminal-id>");
-			sb.Append("<extra name=\"login\">" + Global.User.Login + "</extra>");
-			sb.Append("<extra name=\"password-md5\">" + Global.User.Password + "</extra>");
-			sb.Append("<extra name=\"serial\">" + Global.User.Serial + "</extra>");
-			sb.Append("<extra name=\"client-software\">" + Global.FullVersion + "</extra>");
-			if (Global.PaySystems.Current.TPin != string.Empty)
-				sb.Append("<extra name=\"tpin\">" + Global.PaySystems.Current.TPin + "</extra>");
-
-			sb.Append("<bill transaction-number=\"" + TransactionID + "\">");
-			sb.Append("<account-number>" + SecurityElement.Escape(Account) + "</account-number>");
-			sb.Append("<amount>" + ClientAmount + "</amount>");
-			sb.Append("<comment>" + SecurityElement.Escape(Comment) + "</comment>");
-			sb.Append("<alarm-sms>" + (AlarmSMS ? "true" : "false") + "</alarm-sms>");
-			sb.Append("<accept-call>" + (AcceptCall ? "true" : "false") + "</accept-call>");
-			sb.Append("</bill>");
-			sb.Append("</request>");
-
-			net = new Network();
-			net.Request = sb.ToString();
-			net.Finish += new EventHandler(OnFinishCreateBill);
-			net.Cancel += new EventHandler(OnCancelCreateBill);
-			net.Send();
-		}
-
-		private void OnCancelCreateBill(object sender, EventArgs e)
-		{
-			net.Finish -= new EventHandler(OnFinishCreateBill);
-			net.Cancel -= new EventHandler(OnCancelCreateBill);
+			Exchange.Send("50",
+				"<bill transaction-number=\"" + TransactionID + "\">" +
+				"<account-number>" + SecurityElement.Escape(Account) + "</account-number>" +
+				"<amount>" + ClientAmount + "</amount>" +
+				"<comment>" + SecurityElement.Escape(Comment) + "</comment>" +
+				"<alarm-sms>" + (AlarmSMS ? "true" : "false") + "</alarm-sms>" +
+				"<accept-call>" + (AcceptCall ? "true" : "false") + "</accept-call>" +
+				"</bill>",
+				new EventHandler(OnFinishCreateBill), null);
 		}
 
 		private void OnFinishCreateBill(object sender, EventArgs e)
 		{
-			net.Finish -= new EventHandler(OnFinishCreateBill);
-			net.Cancel -= new EventHandler(OnCancelCreateBill);
-
-			if (net.ResultCode < 0)
-			{
-				Global.HandleError(net.ResultCode);
-				return;
-			}
-
-			try
-			{
-				XmlTextReader reader = new XmlTextReader(new StringReader(net.Response));
-				reader.XmlResolver = null;
-				reader.WhitespaceHandling = WhitespaceHandling.None;
-
-				int resultCode = Int32.MinValue;
-				while (reader.Read())
-				{
-					if (reader.Name == "result-code" && reader.NodeType == XmlNodeType.Element)
-						resultCode = int.Parse(reader.ReadString().Trim());
-
-					if (reader.Name == "bill" && reader.NodeType == XmlNodeType.Element)
-					{
-						string id = reader.GetAttribute("id");
-						if (id != null)
-							TransactionID = long.Parse(id);
-
-						string billStatus = reader.GetAttribute("status");
-						if (billStatus != null)
-							Status = (BillStatus)int.Parse(billStatus);
-
-						string date = reader.GetAttribute("date");
-						if (date != null)
-							PayDate = DateTime.ParseExact(date, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-					}
-				}
-				if (resultCode == Int32.MinValue)
-					throw new FormatException("В ответе нет result-code");
-				net.ResultCode = resultCode;
-
-				if (resultCode == 0)
-				{
-					ScreenManager.ShowMessageBox("Счёт " + AccountMasked + " на " + ClientAmount.ToString("") + " выставлен", "",
-						MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
-				}
-				else
-				{
-					Global.HandleError(resultCode);
-				}
-			}
-			catch (Exception ex)
-			{
-				Global.Log(this, ex, "Выставление счёта: ошибка при чтении ответа с сервера");
-			}
+			if (Exchange.ReadAnswer(sender, this, "Выставление счёта: ошибка при чтении ответа с сервера") != null)
+				ScreenManager.ShowMessageBox("Счёт " + AccountMasked + " на " + ClientAmount.ToString("") + " выставлен", "",
+					MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 		}
 	}
 }

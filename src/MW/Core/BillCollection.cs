@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using MW.Controls;
-using MW.Core.Net;
 
 namespace MW.Core
 {
@@ -22,19 +21,12 @@ namespace MW.Core
 
 		private ArrayList list = new ArrayList();
 
-		private Network net;
-
 		private EventHandler eHandler;
 
 		/// <summary>
-		/// The bill and the status of the SetStatus request under way.
+		/// The bill of the SetStatus request under way.
 		/// </summary>
 		private Bill pending;
-		private BillStatus pendingStatus;
-
-		public BillCollection()
-		{
-		}
 
 		#region Properties
 
@@ -65,18 +57,11 @@ namespace MW.Core
 		{
 			this.eHandler = handler;
 
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>51</request-type>");
-			sb.Append(Exchange.Header());
-			sb.Append("  <extra name=\"dir\">" + ((int)dir).ToString() + "</extra>");
-			sb.Append("  <extra name=\"date-from\">" + Utils.DateConvert(dateFrom) + "</extra>");
-			sb.Append("  <extra name=\"date-to\">" + Utils.DateConvert(dateTo) + "</extra>");
-			sb.Append("</request>");
-
-			Send(sb.ToString(), new EventHandler(OnFinishGetBills));
+			Exchange.Send("51",
+				"  <extra name=\"dir\">" + ((int)dir).ToString() + "</extra>" +
+				"  <extra name=\"date-from\">" + Utils.DateConvert(dateFrom) + "</extra>" +
+				"  <extra name=\"date-to\">" + Utils.DateConvert(dateTo) + "</extra>",
+				new EventHandler(OnFinishGetBills), null);
 		}
 
 		/// <summary>
@@ -86,23 +71,11 @@ namespace MW.Core
 		/// </summary>
 		public void SetStatus(BillStatus status, Bill bill, EventHandler handler)
 		{
-			if (bill == null)
-				return;
-
 			this.pending = bill;
-			this.pendingStatus = status;
 			this.eHandler = handler;
 
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>52</request-type>");
-			sb.Append(Exchange.Header());
-			sb.Append("  <bill id=\"" + bill.TransactionID + "\" status=\"" + ((int)status).ToString() + "\"/>");
-			sb.Append("</request>");
-
-			Send(sb.ToString(), new EventHandler(OnFinishSetStatus));
+			Exchange.Send("52", "  <bill id=\"" + bill.TransactionID + "\" status=\"" + ((int)status).ToString() + "\"/>",
+				new EventHandler(OnFinishSetStatus), null);
 		}
 
 		/// <summary>
@@ -124,64 +97,17 @@ namespace MW.Core
 				}
 			}
 
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>53</request-type>");
-			sb.Append(Exchange.Header());
-			sb.Append("  <status count=\"" + count + "\">");
-			sb.Append(bills.ToString());
-			sb.Append("  </status>");
-			sb.Append("</request>");
-
-			Send(sb.ToString(), new EventHandler(OnFinishRefreshStatus));
+			Exchange.Send("53", "  <status count=\"" + count + "\">" + bills.ToString() + "  </status>",
+				new EventHandler(OnFinishRefreshStatus), null);
 		}
 
 		#endregion
 
 		#region Network
 
-		/// <summary>
-		/// Each request gets a new Network, so no handler of an earlier one is left on it.
-		/// </summary>
-		private void Send(string request, EventHandler finish)
-		{
-			net = new Network();
-			net.AutoCrypt = true;
-			net.Request = request;
-			net.Finish += finish;
-			net.Cancel += new EventHandler(OnCancel);
-			net.Send();
-		}
-
-		private void OnCancel(object sender, EventArgs e)
-		{
-			pending = null;
-			net = new Network();
-		}
-
-		/// <summary>
-		/// The answer with result-code 0, or null when there is none (the error was shown).
-		/// </summary>
-		private XmlDocument Answer(EventHandler finish, string error)
-		{
-			net.Finish -= finish;
-
-			XmlDocument doc = Exchange.ReadAnswer(net, this, error);
-			if (doc == null)
-				return null;
-			if (net.ResultCode != 0)
-			{
-				Global.HandleError(net.ResultCode);
-				return null;
-			}
-			return doc;
-		}
-
 		private void OnFinishGetBills(object sender, EventArgs e)
 		{
-			XmlDocument doc = Answer(new EventHandler(OnFinishGetBills), "Счета: ошибка при чтении ответа с сервера");
+			XmlDocument doc = Exchange.ReadAnswer(sender, this, "Счета: ошибка при чтении ответа с сервера");
 			if (doc == null)
 				return;
 
@@ -238,19 +164,15 @@ namespace MW.Core
 
 		private void OnFinishSetStatus(object sender, EventArgs e)
 		{
-			Bill b = pending;
-			pending = null;
-
-			XmlDocument doc = Answer(new EventHandler(OnFinishSetStatus), "Счета: ошибка при чтении ответа с сервера");
-			if (doc == null || b == null)
+			XmlDocument doc = Exchange.ReadAnswer(sender, this, "Счета: ошибка при чтении ответа с сервера");
+			if (doc == null)
 				return;
 
-			BillStatus status = pendingStatus;
-			XmlNodeList nodes = doc.GetElementsByTagName("bill");
-			if (nodes.Count > 0 && Attr(nodes.Item(0), "status") != string.Empty)
-				status = ResolveStatus(Attr(nodes.Item(0), "status"));
+			Bill b = pending;
+			XmlNode node = doc.GetElementsByTagName("bill").Item(0);
+			BillStatus status = ResolveStatus(Attr(node, "status"));
 			b.Status = status;
-			b.StateValue = (nodes.Count > 0) ? Attr(nodes.Item(0), "status-msg") : string.Empty;
+			b.StateValue = Attr(node, "status-msg");
 
 			string done;
 			if (status == BillStatus.Accept)
@@ -268,7 +190,7 @@ namespace MW.Core
 
 		private void OnFinishRefreshStatus(object sender, EventArgs e)
 		{
-			XmlDocument doc = Answer(new EventHandler(OnFinishRefreshStatus), "Счета: ошибка при чтении ответа с сервера");
+			XmlDocument doc = Exchange.ReadAnswer(sender, this, "Счета: ошибка при чтении ответа с сервера");
 			if (doc == null)
 				return;
 

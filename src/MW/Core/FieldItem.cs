@@ -186,8 +186,7 @@ namespace MW.Core
 				return;
 
 			Clear();
-			string groupID = reader.GetAttribute("id");
-			ID = (groupID == null) ? String.Empty : groupID;
+			ID = Attribute(reader, "id");
 
 			if (reader.IsEmptyElement)
 				return;
@@ -206,11 +205,6 @@ namespace MW.Core
 					fi.Title = Attribute(reader, "ft");
 					fi.Value = Attribute(reader, "fv");
 					fi.ValueMasked = Attribute(reader, "fvm");
-					// The same defaults as the provider tree gives to empty attributes.
-					if (fi.Mask == String.Empty)
-						fi.Mask = "\\w*";
-					if (fi.Length == String.Empty || fi.Length == "0")
-						fi.Length = "255";
 					Add(fi);
 				}
 			}

@@ -17,10 +17,6 @@ namespace MW.Core
 		private string name = string.Empty;
 		private string tpin = string.Empty;
 
-		public PaySys()
-		{
-		}
-
 		public PaySys(string id, string name)
 		{
 			ID = id;
@@ -63,19 +59,10 @@ namespace MW.Core
 
 		internal static PaySys FromXml(XmlNode node)
 		{
-			PaySys ps = new PaySys();
-			if (node.Attributes.GetNamedItem("id") != null)
-				ps.ID = node.Attributes.GetNamedItem("id").Value;
-			if (node.Attributes.GetNamedItem("name") != null)
-				ps.Name = node.Attributes.GetNamedItem("name").Value;
-			if (node.Attributes.GetNamedItem("tpin") != null)
-				ps.TPin = node.Attributes.GetNamedItem("tpin").Value;
+			PaySys ps = new PaySys(node.Attributes["id"].Value, node.Attributes["name"].Value);
+			if (node.Attributes["tpin"] != null)
+				ps.TPin = node.Attributes["tpin"].Value;
 			return ps;
-		}
-
-		public override string ToString()
-		{
-			return Name;
 		}
 	}
 
@@ -95,7 +82,6 @@ namespace MW.Core
 		private ArrayList list = new ArrayList();
 		private PaySys current = null;
 
-		private Network net;
 		private EventHandler eHandler;
 
 		public PaySysCollection()
@@ -135,11 +121,10 @@ namespace MW.Core
 		/// <summary>
 		/// Adds to the list and saves it.
 		/// </summary>
-		public int Add(PaySys ps)
+		public void Add(PaySys ps)
 		{
-			int i = list.Add(ps);
+			list.Add(ps);
 			Save();
-			return i;
 		}
 
 		/// <summary>
@@ -163,55 +148,24 @@ namespace MW.Core
 		public void GetPaySystems(EventHandler handler)
 		{
 			eHandler = handler;
-
-			StringBuilder sb = new StringBuilder();
-			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			sb.Append("<request>");
-			sb.Append("  <protocol-version>4.00</protocol-version>");
-			sb.Append("  <request-type>40</request-type>");
-			sb.Append(Exchange.Header());
-			sb.Append("</request>");
-
-			net = new Network();
-			net.AutoCrypt = true;
-			net.Request = sb.ToString();
-			net.Finish += new EventHandler(OnFinishGetPaySystems);
-			net.Cancel += new EventHandler(OnCancelGetPaySystems);
-			net.Send();
+			Exchange.Send("40", "", new EventHandler(OnFinishGetPaySystems), null);
 		}
 
 		#endregion
 
 		#region Network
 
-		private void OnCancelGetPaySystems(object sender, EventArgs e)
-		{
-			net = new Network();
-		}
-
 		private void OnFinishGetPaySystems(object sender, EventArgs e)
 		{
-			net.Finish -= new EventHandler(OnFinishGetPaySystems);
-
-			XmlDocument doc = Exchange.ReadAnswer(net, this, "Платёжные системы: ошибка при чтении ответа с сервера");
+			XmlDocument doc = Exchange.ReadAnswer(sender, this, "Платёжные системы: ошибка при чтении ответа с сервера");
 			if (doc == null)
 				return;
-			if (net.ResultCode != 0)
-			{
-				Global.HandleError(net.ResultCode);
-				return;
-			}
 
 			list.Clear();
 			foreach (XmlNode node in doc.GetElementsByTagName("pay-system"))
-			{
-				PaySys ps = PaySys.FromXml(node);
-				if (ps.ID != string.Empty)
-					list.Add(ps);
-			}
+				list.Add(PaySys.FromXml(node));
 
-			if (eHandler != null)
-				eHandler(this, e);
+			eHandler(this, e);
 		}
 
 		#endregion
@@ -270,33 +224,14 @@ namespace MW.Core
 				XmlDocument doc = new XmlDocument();
 				doc.Load(StoreFileName);
 
-				list.Clear();
-				XmlNodeList lists = doc.GetElementsByTagName("List");
-				if (lists.Count > 0)
-				{
-					foreach (XmlNode node in lists.Item(0).ChildNodes)
-					{
-						if (node.Name != "pay-system")
-							continue;
-						PaySys ps = PaySys.FromXml(node);
-						if (ps.ID != string.Empty)
-							list.Add(ps);
-					}
-				}
+				foreach (XmlNode node in doc.GetElementsByTagName("List").Item(0).ChildNodes)
+					list.Add(PaySys.FromXml(node));
 
-				XmlNodeList cur = doc.GetElementsByTagName("Current");
-				if (cur.Count > 0 && cur.Item(0).FirstChild != null && cur.Item(0).FirstChild.Name == "pay-system")
-				{
-					PaySys ps = PaySys.FromXml(cur.Item(0).FirstChild);
-					if (ps.ID != string.Empty)
-					{
-						// The current system is the list's own object when the list holds it.
-						current = ps;
-						foreach (PaySys p in list)
-							if (p.ID == ps.ID)
-								current = p;
-					}
-				}
+				// The current system is the list's own object when the list holds it.
+				current = PaySys.FromXml(doc.GetElementsByTagName("Current").Item(0).FirstChild);
+				foreach (PaySys p in list)
+					if (p.ID == current.ID)
+						current = p;
 			}
 			catch (Exception ex)
 			{
@@ -314,11 +249,16 @@ namespace MW.Core
 	internal static class Exchange
 	{
 		/// <summary>
-		/// The lines after request-type: terminal, login, password, code, version and tpin.
+		/// Sends a request of this type on a new Network: the common header (terminal, login, password,
+		/// code, version and tpin), then body. cancel, when given, is called if the user stops the wait.
 		/// </summary>
-		internal static string Header()
+		internal static void Send(string type, string body, EventHandler finish, EventHandler cancel)
 		{
 			StringBuilder sb = new StringBuilder();
+			sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+			sb.Append("<request>");
+			sb.Append("  <protocol-version>4.00</protocol-version>");
+			sb.Append("  <request-type>" + type + "</request-type>");
 			sb.Append("  <terminal-id>" + Global.User.Login + "</terminal-id>");
 			sb.Append("  <extra name=\"login\">" + Global.User.Login + "</extra>");
 			sb.Append("  <extra name=\"password-md5\">" + Global.User.Password + "</extra>");
@@ -326,34 +266,47 @@ namespace MW.Core
 			sb.Append("  <extra name=\"client-software\">" + Global.FullVersion + "</extra>");
 			if (Global.PaySystems.Current.TPin != string.Empty)
 				sb.Append("  <extra name=\"tpin\">" + System.Security.SecurityElement.Escape(Global.PaySystems.Current.TPin) + "</extra>");
-			return sb.ToString();
+			sb.Append(body);
+			sb.Append("</request>");
+
+			Network net = new Network();
+			net.Request = sb.ToString();
+			net.Finish += finish;
+			net.Cancel += cancel ?? delegate { };
+			net.Send();
 		}
 
 		/// <summary>
-		/// Reads the answer of a finished request: null when there is none (the connection error
-		/// was shown), otherwise the document with the server's result-code put into net.ResultCode.
+		/// Reads the answer of a finished request (sender is its Network): the document when the
+		/// server's result-code is 0; otherwise null, the error shown (300 for an answer that cannot
+		/// be read).
 		/// </summary>
-		internal static XmlDocument ReadAnswer(Network net, object caller, string error)
+		internal static XmlDocument ReadAnswer(object sender, object caller, string error)
 		{
+			Network net = (Network)sender;
 			if (net.ResultCode < 0)
 			{
 				Global.HandleError(net.ResultCode);
 				return null;
 			}
+			XmlDocument doc = new XmlDocument();
+			int code;
 			try
 			{
-				XmlDocument doc = new XmlDocument();
 				doc.LoadXml(net.Response);
-				net.ResultCode = Int32.Parse(doc.GetElementsByTagName("result-code").Item(0).InnerText.Trim());
-				return doc;
+				code = Int32.Parse(doc.GetElementsByTagName("result-code").Item(0).InnerText.Trim());
 			}
 			catch (Exception ex)
 			{
 				Global.Log(caller, ex, error);
-				net.ResultCode = 300;
-				Global.HandleError(net.ResultCode);
+				code = 300;
+			}
+			if (code != 0)
+			{
+				Global.HandleError(code);
 				return null;
 			}
+			return doc;
 		}
 	}
 }

@@ -110,10 +110,5 @@ namespace MW.Core
 		{
 			get {return this.Fields.Account;}
 		}
-
-		public override string ToString()
-		{
-			return this.ID + " " + this.Name;
-		}
 	}
 }

@@ -22,14 +22,13 @@ namespace OpenNETCF.Drawing
 		public Color Color
 		{
 			get { return color; }
-			set { color = value; }
 		}
 	}
 
 	/// <summary>
 	/// Drawing surface of a control.
 	/// </summary>
-	public class GraphicsEx : IDisposable
+	public class GraphicsEx
 	{
 		private Graphics graphics;
 
@@ -52,37 +51,21 @@ namespace OpenNETCF.Drawing
 		/// </summary>
 		public void DrawRoundRectangle(PenEx pen, Rectangle rect, Size size)
 		{
-			int w = Math.Min(size.Width, rect.Width - 1);
-			int h = Math.Min(size.Height, rect.Height - 1);
 			if (rect.Width < 2 || rect.Height < 2)
 				return;
+			int w = Math.Min(size.Width, rect.Width - 1);
+			int h = Math.Min(size.Height, rect.Height - 1);
 
 			Rectangle r = new Rectangle(rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
 			using (Pen p = new Pen(pen.Color))
+			using (GraphicsPath path = new GraphicsPath())
 			{
-				if (w <= 0 || h <= 0)
-				{
-					graphics.DrawRectangle(p, r);
-					return;
-				}
-				using (GraphicsPath path = new GraphicsPath())
-				{
-					path.AddArc(r.Left, r.Top, w, h, 180, 90);
-					path.AddArc(r.Right - w, r.Top, w, h, 270, 90);
-					path.AddArc(r.Right - w, r.Bottom - h, w, h, 0, 90);
-					path.AddArc(r.Left, r.Bottom - h, w, h, 90, 90);
-					path.CloseFigure();
-					graphics.DrawPath(p, path);
-				}
-			}
-		}
-
-		public void Dispose()
-		{
-			if (graphics != null)
-			{
-				graphics.Dispose();
-				graphics = null;
+				path.AddArc(r.Left, r.Top, w, h, 180, 90);
+				path.AddArc(r.Right - w, r.Top, w, h, 270, 90);
+				path.AddArc(r.Right - w, r.Bottom - h, w, h, 0, 90);
+				path.AddArc(r.Left, r.Bottom - h, w, h, 90, 90);
+				path.CloseFigure();
+				graphics.DrawPath(p, path);
 			}
 		}
 	}

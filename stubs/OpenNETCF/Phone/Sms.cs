@@ -28,7 +28,6 @@ namespace OpenNETCF.Phone.Sms
 		public string Address
 		{
 			get { return address; }
-			set { address = value; }
 		}
 
 		public AddressType Type
@@ -43,31 +42,22 @@ namespace OpenNETCF.Phone.Sms
 	/// </summary>
 	public class Sms
 	{
-		private static readonly object outboxLock = new object();
-		private SmsMode mode;
-
+		/// <summary>
+		/// The program opens it for sending only.
+		/// </summary>
 		public Sms(SmsMode mode)
 		{
-			this.mode = mode;
 		}
 
 		/// <summary>
-		/// Sends the text to the address. Throws when this Sms was not opened for sending or the
-		/// message could not be sent (the outbox could not be written).
+		/// Sends the text to the address. Throws when the message could not be sent (the outbox
+		/// could not be written).
 		/// </summary>
 		public void SendMessage(SmsAddress destination, string message)
 		{
-			if ((mode & SmsMode.Send) == 0)
-				throw new InvalidOperationException("SMS не открыт для отправки");
-			if (destination == null || destination.Address == null || destination.Address.Length == 0)
-				throw new ArgumentException("Нет адреса получателя", "destination");
-
-			string body = (message == null) ? "" : message.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\\n");
-			lock (outboxLock)
-			{
-				Directory.CreateDirectory(DeviceFolder.Path);
-				File.AppendAllText(DeviceFolder.File("outbox.txt"), destination.Address + "\t" + body + "\n", DeviceFolder.TextEncoding);
-			}
+			string body = message.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\\n");
+			Directory.CreateDirectory(DeviceFolder.Path);
+			File.AppendAllText(DeviceFolder.File("outbox.txt"), destination.Address + "\t" + body + "\n", DeviceFolder.TextEncoding);
 		}
 	}
 }

@@ -22,7 +22,6 @@ namespace OpenNETCF.Windows.Forms
 		private int selectedIndex = -1;
 		private int topIndex = 0;
 		private bool showScrollbar = false;
-		private string displayMember = "";
 		/// <summary>
 		/// Row under the stylus when it went down; a tap activates only when it comes up on the
 		/// same row.
@@ -68,8 +67,6 @@ namespace OpenNETCF.Windows.Forms
 			get { return itemHeight; }
 			set
 			{
-				if (value < 1)
-					value = 1;
 				if (itemHeight == value)
 					return;
 				itemHeight = value;
@@ -99,11 +96,6 @@ namespace OpenNETCF.Windows.Forms
 			get { return (selectedIndex < BaseItems.Count) ? selectedIndex : -1; }
 			set
 			{
-				int count = BaseItems.Count;
-				if (value < -1)
-					value = -1;
-				if (count > 0 && value >= count)
-					value = count - 1;
 				selectedIndex = value;
 				EnsureVisible(selectedIndex);
 				Invalidate();
@@ -111,12 +103,12 @@ namespace OpenNETCF.Windows.Forms
 		}
 
 		/// <summary>
-		/// Name of the property of a bound row that gives its text (see BuildItemForRow).
+		/// Name of the property of a bound row that gives its text (see BuildItemForRow); empty, as no
+		/// rows are bound.
 		/// </summary>
 		public string DisplayMember
 		{
-			get { return displayMember; }
-			set { displayMember = (value == null) ? "" : value; }
+			get { return ""; }
 		}
 
 		/// <summary>
