@@ -362,19 +362,27 @@ namespace PaymentServer
 		}
 
 		/// <summary>
+		/// The wallet's authorisation, then the period asked (4 when it can't be read); a refusal is logged.
+		/// </summary>
+		int CheckPeriod(XmlDocument request, Wallet wallet, string what, out DateTime from, out DateTime to)
+		{
+			int code = CheckAuth(request, wallet);
+			if (!Period(request, out from, out to) && code == 0)
+				code = 4;
+			if (code != 0)
+				Say(what + " of " + RequestLogin(request) + ": " + code);
+			return code;
+		}
+
+		/// <summary>
 		/// request-type 8: the wallet's payments of the days asked, with their states.
 		/// </summary>
 		string HandleDayReport(XmlDocument request, Wallet wallet)
 		{
-			int code = CheckAuth(request, wallet);
 			DateTime from, to;
-			if (!Period(request, out from, out to) && code == 0)
-				code = 4;
+			int code = CheckPeriod(request, wallet, "8 day report", out from, out to);
 			if (code != 0)
-			{
-				Say("8 day report of " + RequestLogin(request) + ": " + code);
 				return Answer(code);
-			}
 			StringBuilder sb = new StringBuilder();
 			int count = 0;
 			decimal sum = 0;
@@ -408,15 +416,10 @@ namespace PaymentServer
 		/// </summary>
 		string HandleIncoming(XmlDocument request, Wallet wallet)
 		{
-			int code = CheckAuth(request, wallet);
 			DateTime from, to;
-			if (!Period(request, out from, out to) && code == 0)
-				code = 4;
+			int code = CheckPeriod(request, wallet, "31 incoming funds", out from, out to);
 			if (code != 0)
-			{
-				Say("31 incoming funds of " + RequestLogin(request) + ": " + code);
 				return Answer(code);
-			}
 			StringBuilder sb = new StringBuilder();
 			int count = 0;
 			decimal sum = 0;
