@@ -152,6 +152,11 @@ namespace MW.Tests
 				CheckBox startup = Ui.Field<CheckBox>(Ui.Top<mwUpdateView>(), "cbStartup");
 				Ui.Tap(startup);
 				Assert.False(Network.autoUpdate);
+				Network.recentSuccessUrl = "";                 // no exchange yet: an empty element
+				Global.Network.Save();
+				Network.autoUpdate = true;
+				Global.Network.Load();
+				Assert.False(Network.autoUpdate);
 				Ui.Tap(startup);
 				Assert.Equal(mwUpdateView.MSG_UPDATENOW, mwUpdateView.bAutoUpdate.Text);
 				Ui.Tap(mwUpdateView.bAutoUpdate);

@@ -421,17 +421,13 @@ namespace MW.Core.Net
         reader.ReadEndElement();
         try
         {
-          reader.ReadStartElement("RecentSuccessUrl");
-          recentSuccessUrl = reader.ReadString();
-          reader.ReadEndElement();
+          recentSuccessUrl = reader.ReadElementString("RecentSuccessUrl");
         }
         catch(Exception)
         {}
         try
         {
-          reader.ReadStartElement("AutoUpdate");
-          autoUpdate = bool.Parse(reader.ReadString());
-          reader.ReadEndElement();
+          autoUpdate = bool.Parse(reader.ReadElementString("AutoUpdate"));
         }
         catch {}
         
