@@ -77,12 +77,16 @@ namespace MW.Tests
 				ListView lv = Ui.Field<ListView>(Ui.Top<mwBillsListView>(), "billsList");
 				Assert.Equal(issuer.Login, lv.Items.Cast<ListViewItem>().Single().Text);
 				Ui.Click("Меню", "Оплатить");
+				Ui.Click("Меню", "Обновить статус");
+				Assert.Equal(new[] { issuer.Login + "|120.00|Оплачен|" }, Ui.Rows(lv));
 				Ui.Click("Назад");
 				Ui.Click("Отмена");
 				Ui.Choose("Исходящие счета");
 				Ui.Click("Далее");
 				Ui.Click("Меню", "Обновить список");
 				Ui.Click("Меню", "Отклонить");
+				Ui.Click("Меню", "Обновить статус");
+				Assert.Equal(new[] { payer.Login + "|70.00|Отменён|" }, Ui.Rows(Ui.Field<ListView>(Ui.Top<mwBillsListView>(), "billsList")));
 			});
 			Assert.Equal(new[] { "Вы действительно хотите оплатить счёт " + issuer.Login + " ?", "Счёт " + issuer.Login + " оплачен",
 				"Вы действительно хотите отменить счёт " + payer.Login + " ?", "Счёт " + payer.Login + " отменён" }, Boxes.Texts);

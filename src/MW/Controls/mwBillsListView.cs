@@ -457,6 +457,11 @@ namespace MW.Controls
 			miGetList.Click                += new EventHandler(OnGetBills);
 			miMenu.MenuItems.Add(miGetList);
 			
+			miRefreshStatus                 = new MenuItem();
+			miRefreshStatus.Text            = "Обновить статус";
+			miRefreshStatus.Click          += new EventHandler(OnRefreshStatus);
+			miMenu.MenuItems.Add(miRefreshStatus);
+			
 			MenuItem miSep1                 = new MenuItem();
 			miSep1.Text                     = "-";
 			miMenu.MenuItems.Add(miSep1);			
