@@ -328,6 +328,10 @@ namespace MW.Tests
 				Ui.Activate(lv, "Папа");
 				Assert.Same(form, Ui.TopScreen);
 				Assert.Equal("9162223344", form.tbAcc.Value);
+				Ui.Click("Меню", "Выбрать номер");
+				Ui.Click("Все");
+				Ui.Activate(Ui.Field<ListView>(Ui.Top<mwContactListView>(), "lvContacts"), "Мама");   // written with spaces
+				Assert.Equal("9161112233", form.tbAcc.Value);
 
 				Clipboard.SetText("+79165556677");
 				ContextMenu menu = form.tbAcc.ContextMenu;

@@ -542,6 +542,7 @@ namespace MW.Controls {
         tel = tel.Replace("(", "");
         tel = tel.Replace(")", "");
         tel = tel.Replace("-", "");
+        tel = tel.Replace(" ", "");
         if (tel.Length < 10) return;
         string s10 = tel.Substring(tel.Length - 10);
         tbAcc.Value = s10;
