@@ -121,6 +121,38 @@ namespace MW.Tests
 			Assert.Equal("4321", Global.PaySystems.Current.TPin);
 			Boxes.Expect("Платёж (916)123-45-67 отправлен");
 			Assert.Equal(90m, w.Balance);
+			// Баланс, a queued payment and a favourite ask for it too, and keep the PIN typed there.
+			Ui.Run(delegate
+			{
+				Global.Payments.Add(NewPayment("101", 1001, "9160000001", 10));
+				ScreenManager.GoHome();
+				Ui.Choose("Отчётность");
+				Ui.Choose("Баланс");
+				Ui.Top<mwSingleInput>().Value = "1111";
+				Ui.Click("Применить");
+				Assert.Equal("1111", Global.PaySystems.Current.TPin);
+				Ui.Choose("Отложенные платежи");
+				Ui.Select(Ui.Field<mwPayList>(Ui.TopScreen, "paysView"), "(916)000-00-01");
+				Ui.Click("Меню", "Оплатить");
+				Ui.Top<mwSingleInput>().Value = "2222";
+				Ui.Click("Применить");
+				Assert.Equal("2222", Global.PaySystems.Current.TPin);
+				mwPayPaymentView form = new mwPayPaymentView(new Payment(Global.ProviderTree.Providers["101"]));
+				ScreenManager.GoForward(form);
+				form.tbAcc.Value = "9160000002";
+				Ui.Field<mwMoneyView>(form, "mv").tbRub.Text = "20";
+				Ui.Click("Меню", "Добавить в избранное");
+				Ui.Top<mwSingleInput>().Value = "Мама";
+				Ui.Click("Применить");
+				ScreenManager.GoHome();
+				Ui.Choose("Провести платёж");
+				Ui.Click("Избранные");
+				Ui.Click("Меню", "Оплатить");
+				Ui.Top<mwSingleInput>().Value = "3333";
+				Ui.Click("Применить");
+				Assert.Equal("3333", Global.PaySystems.Current.TPin);
+			});
+			Assert.Equal(60m, w.Balance);
 		}
 
 		[Fact]

@@ -188,6 +188,7 @@ namespace MW.Controls
 
         private void OnFinishInputPin(object sender, EventArgs e)
         {
+            Global.PaySystems.Current.TPin = inputPin.Value;
             OnPay(sender, e);
         }
 

@@ -151,6 +151,7 @@ namespace MW.Controls
 
 				private void OnFinishInput(object sender, EventArgs e)
 				{
+						Global.PaySystems.Current.TPin = ((mwSingleInput)sender).Value;
 						Global.User.GetBalance();
 				}
 

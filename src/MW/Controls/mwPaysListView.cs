@@ -157,6 +157,7 @@ namespace MW.Controls
 		}
 		private void OnFinishInputPin(object sender, EventArgs e)
 		{
+			Global.PaySystems.Current.TPin = ((mwSingleInput)sender).Value;
 			this.OnPay(sender, e);
 		}
 
