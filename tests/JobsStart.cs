@@ -56,12 +56,18 @@ namespace MW.Tests
 			Ui.Run(delegate
 			{
 				ScreenManager.GoForward(new mwRegistrationView(Global.User));
-				FillRegistration(login, "Kx7#mQ2p", false);
+				MaskedEdit phone = Ui.Field<MaskedEdit>(Ui.TopScreen, "tbLogin");
+				Ui.Type(phone, "4957654321");
+				FillRegistration(phone.Value, "Kx7#mQ2p", false);   // warned of, emptied: typed again from its start
+				Ui.Type(phone, login);
+				Assert.Equal(Ui.Masked(login), phone.Text);
+				Ui.Click("Применить");
 				Assert.Equal(UserState.WaitingRegistration, Global.User.UserState);
 				Ui.Top<mwMenuMain>();
 			});
 			PaymentServer.Wallet w = App.Server.Wallets[login];
 			Assert.Equal(MW.Core.Crypt.Crypt.GetMD5("Kx7#mQ2p"), w.PasswordMd5);
+			Boxes.Expect("Для прямых городских номеров");
 			Boxes.Expect("Дождитесь SMS с кодом подтверждения");
 			// The code SMS from "mobw" is caught and confirmed by the program itself.
 			Ui.WaitFor(() => Global.User.UserState == UserState.Registered, "confirmation");

@@ -172,6 +172,8 @@ namespace MW.Controls {
 					int valuecnt = value.Length - m_reqdCnt;
 					if (value == "") {
 						this.Text = m_format;
+						this._SelectionStart = 0;
+						this._SelectionLength = -1;
 					} else if ((value.Length >= m_reqdCnt) 
 							&& (value.Length <= m_reqdCnt + m_optCnt)) 
 					{
