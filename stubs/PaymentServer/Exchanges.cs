@@ -10,9 +10,6 @@ namespace PaymentServer
 {
 	public partial class Server
 	{
-		/// <summary>Payment status numbers (Payment.ResolveState): taken, carried out, refused.</summary>
-		public const int StatusProcessing = 27, StatusDone = 32, StatusRefused = 160;
-
 		/// <summary>Where the server's SMS come from.</summary>
 		public const string SmsFromRegistration = "mobw", SmsFromService = "7015", SmsFromPassword = "+70000000000",
 			SmsFromFreeCalls = "5550", SmsFromShop = "MobWallet";
@@ -199,15 +196,9 @@ namespace PaymentServer
 		/// </summary>
 		static string PaymentAttributes(ServerPayment p)
 		{
-			int status;
-			string final, fatal;
-			switch (p.Status)
-			{
-				case ServerPaymentStatus.Done: status = StatusDone; final = "true"; fatal = "false"; break;
-				case ServerPaymentStatus.Failed: status = StatusRefused; final = "true"; fatal = "true"; break;
-				default: status = StatusProcessing; final = "false"; fatal = "false"; break;
-			}
-			return "<payment status=\"" + status + "\" transaction-number=\"" + X(p.Txn) + "\" fatal-error=\"" + fatal
+			string final = p.Status == ServerPaymentStatus.Processing ? "false" : "true";
+			string fatal = p.Status == ServerPaymentStatus.Failed ? "true" : "false";
+			return "<payment status=\"" + (int)p.Status + "\" transaction-number=\"" + X(p.Txn) + "\" fatal-error=\"" + fatal
 				+ "\" final-status=\"" + final + "\" result-code=\"" + p.ResultCode + "\" code=\"" + X(p.Code) + "\"/>";
 		}
 
@@ -257,7 +248,6 @@ namespace PaymentServer
 			p.Amount = amountOk ? sum : 0;
 			p.PaySystem = (paySystem ?? "").Trim();
 			p.Extras = extras ?? new Dictionary<string, string>();
-			p.Date = DateTime.Now;
 
 			ServerProvider prv = FindProvider(providerId);
 			int code = 0;
@@ -337,13 +327,6 @@ namespace PaymentServer
 			return sb.ToString();
 		}
 
-		/// <summary>Text of an element below a node, or null.</summary>
-		static string Elem(XmlNode node, string path)
-		{
-			XmlNode n = node.SelectSingleNode(path);
-			return n == null ? null : n.InnerText.Trim();
-		}
-
 		#endregion
 
 		#region Day report (8), incoming funds (31)
@@ -391,12 +374,10 @@ namespace PaymentServer
 				if (p.Login != wallet.Login || p.Date.Date < from || p.Date.Date > to)
 					continue;
 				Advance(p);
-				int status = p.Status == ServerPaymentStatus.Done ? StatusDone
-					: p.Status == ServerPaymentStatus.Failed ? StatusRefused : StatusProcessing;
 				// Read by name inside each payment; from/amount is what reached the provider («Зачислено»),
 				// to/amount what the wallet paid («Принято»).
 				sb.Append("<payment><transaction-number>").Append(X(p.Txn)).Append("</transaction-number>")
-					.Append("<status>").Append(status).Append("</status>")
+					.Append("<status>").Append((int)p.Status).Append("</status>")
 					.Append("<txn-date>").Append(D(p.Date)).Append("</txn-date>")
 					.Append("<from><service-id>").Append(X(p.PaySystem)).Append("</service-id><amount>")
 					.Append(F(p.Status == ServerPaymentStatus.Failed ? 0 : p.AmountToProvider)).Append("</amount></from>")
@@ -430,7 +411,7 @@ namespace PaymentServer
 				// Every node right inside payments-list starts a payment on the client: payment elements only,
 				// each with an end tag.
 				sb.Append("<payment><transaction-number>").Append(r.Id).Append("</transaction-number>")
-					.Append("<status-id>").Append(StatusDone).Append("</status-id>")
+					.Append("<status-id>").Append((int)ServerPaymentStatus.Done).Append("</status-id>")
 					.Append("<txn-date>").Append(D(r.Date)).Append("</txn-date>")
 					.Append("<from-agt>").Append(X(r.From)).Append("</from-agt>")
 					.Append("<to-amount>").Append(F(r.Amount)).Append("</to-amount>")

@@ -69,24 +69,14 @@ namespace PaymentServer
 		/// <summary>Bills between wallets.</summary>
 		public List<ServerBill> Bills = new List<ServerBill>();
 
-		long nextFavouriteId = 1;
-		long nextBillId = 5000001;
-
 		/// <summary>
 		/// Answers a request type that Server.cs does not know: the exchanges of payment systems,
 		/// favourites, bills and banks. Unknown types get 130.
 		/// </summary>
 		string HandleOther(string requestType, XmlDocument request, Wallet wallet)
 		{
-			switch (requestType)
-			{
-				case "40": case "41": case "42": case "43":
-				case "50": case "51": case "52": case "53":
-				case "60":
-					break;
-				default:
-					return Answer(130);
-			}
+			if (requestType == null || !Names.ContainsKey(requestType))
+				return Answer(130);
 
 			string answer;
 			int auth = CheckAuth(request, wallet);
@@ -189,7 +179,7 @@ namespace PaymentServer
 				return Answer(130);
 
 			Favourite f = new Favourite();
-			f.Id = nextFavouriteId++;
+			f.Id = NewId();
 			f.Login = wallet.Login;
 
 			// The item is kept as it came, with the server's id written into it.
@@ -260,14 +250,12 @@ namespace PaymentServer
 			wallet.Balance -= fee;
 
 			ServerBill nb = new ServerBill();
-			nb.Id = nextBillId++;
+			nb.Id = NewId();
 			nb.Txn = txn;
 			nb.Issuer = wallet.Login;
 			nb.Payer = payer;
 			nb.Amount = amount;
 			nb.Comment = ChildText(bill, "comment");
-			nb.Date = DateTime.Now;
-			nb.Status = ServerBillStatus.Invoice;
 			nb.AlarmSms = sms;
 			nb.AcceptCall = call;
 			Bills.Add(nb);

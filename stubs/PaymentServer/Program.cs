@@ -47,7 +47,7 @@ namespace PaymentServer
 			server.ProcessingSeconds = delay;
 			server.Start(port);
 			Console.WriteLine("PaymentServer listening on http://127.0.0.1:" + server.Port + "/ (run the client with http_proxy=http://127.0.0.1:" + server.Port + ")");
-			Console.WriteLine("data " + server.DataDir + "; device " + (device ?? "(none: SMS only printed)") + "; new wallets get " + Server.F(balance) + " RUB; payments carried out after " + delay + " s");
+			Console.WriteLine("data " + server.DataDir + "; device " + (server.DeviceDir ?? "(none: SMS only printed)") + "; new wallets get " + Server.F(balance) + " RUB; payments carried out after " + delay + " s");
 			Console.Out.Flush();
 			Thread.Sleep(Timeout.Infinite);
 			return 0;

@@ -64,11 +64,11 @@ namespace PaymentServer
 					p.Name = e.GetAttribute("pn");
 					p.IsPin = e.Name == "prvpin";
 					decimal d;
-					if (e.HasAttribute("c") && decimal.TryParse(e.GetAttribute("c"), NumberStyles.Number, Inv, out d))
+					if (decimal.TryParse(e.GetAttribute("c"), NumberStyles.Number, Inv, out d))
 						p.Cms = d;
-					if (e.HasAttribute("min") && decimal.TryParse(e.GetAttribute("min"), NumberStyles.Number, Inv, out d))
+					if (decimal.TryParse(e.GetAttribute("min"), NumberStyles.Number, Inv, out d))
 						p.Min = d;
-					if (e.HasAttribute("max") && decimal.TryParse(e.GetAttribute("max"), NumberStyles.Number, Inv, out d))
+					if (decimal.TryParse(e.GetAttribute("max"), NumberStyles.Number, Inv, out d))
 						p.Max = d;
 					XmlNode sum = e.SelectSingleNode("sum");
 					if (sum != null && decimal.TryParse(sum.InnerText.Trim(), NumberStyles.Number, Inv, out d))

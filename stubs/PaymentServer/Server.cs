@@ -277,15 +277,13 @@ namespace PaymentServer
 
 		/// <summary>
 		/// Answers one POST body: the request XML, or "Phone&lt;login&gt;\n" + Crypt.Encrypt(request XML).
-		/// Public so that a test can call it without HTTP.
 		/// </summary>
-		public string Exchange(string body)
+		string Exchange(string body)
 		{
 			lock (Sync)
 			{
 				Wallet wallet = null;
 				string xml = body;
-				bool encrypted = false;
 				if (body.StartsWith("Phone", StringComparison.Ordinal))
 				{
 					int nl = body.IndexOf('\n');
@@ -297,7 +295,6 @@ namespace PaymentServer
 						return Answer(298);
 					}
 					xml = Decrypt(wallet, hex);
-					encrypted = true;
 					if (xml == null)
 					{
 						Say("request of " + login + " does not decrypt with its password: 150");
@@ -312,7 +309,7 @@ namespace PaymentServer
 				}
 				catch (Exception e)
 				{
-					if (encrypted)
+					if (wallet != null)
 					{
 						Say("request of " + wallet.Login + " does not decrypt with its password: 150");
 						return Answer(150);
@@ -455,7 +452,13 @@ namespace PaymentServer
 		/// </summary>
 		public static string Elem(XmlDocument request, string path)
 		{
-			XmlNode n = request.DocumentElement.SelectSingleNode(path);
+			return Elem(request.DocumentElement, path);
+		}
+
+		/// <summary>Text of an element below a node, or null.</summary>
+		public static string Elem(XmlNode node, string path)
+		{
+			XmlNode n = node.SelectSingleNode(path);
 			return n == null ? null : n.InnerText.Trim();
 		}
 
@@ -497,7 +500,7 @@ namespace PaymentServer
 			return date.ToString("yyyy-MM-dd'T'HH:mm:ss", Inv);
 		}
 
-		/// <summary>A new server-side id (transactions, receipts).</summary>
+		/// <summary>A new server-side id: receipts, favourites and bills (tests number the bills they add with it too).</summary>
 		public long NewId()
 		{
 			return ++lastId;
@@ -530,7 +533,6 @@ namespace PaymentServer
 			r.From = from;
 			r.Amount = amount;
 			r.Comment = comment ?? "";
-			r.Date = DateTime.Now;
 			w.Balance += amount;
 			Receipts.Add(r);
 			Say("receipt " + r.Id + ": " + F(amount) + " to " + login + " from " + from + ", balance " + F(w.Balance));

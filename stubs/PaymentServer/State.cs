@@ -23,16 +23,17 @@ namespace PaymentServer
 	}
 
 	/// <summary>
-	/// Payment states as the client's PaymentCollection reads them (status attribute).
+	/// Payment states; the values are the status numbers sent to the client (status attribute of 10, status of 8,
+	/// status-id of 31), as Payment.ResolveState reads them: 27 processing, 32 successful, 160 unsuccessful.
 	/// </summary>
 	public enum ServerPaymentStatus
 	{
 		/// <summary>Accepted, not yet carried out.</summary>
-		Processing = 0,
+		Processing = 27,
 		/// <summary>Carried out: money moved.</summary>
-		Done = 1,
+		Done = 32,
 		/// <summary>Refused (ResultCode says why).</summary>
-		Failed = 2
+		Failed = 160
 	}
 
 	/// <summary>
@@ -51,7 +52,7 @@ namespace PaymentServer
 		public decimal AmountToProvider;
 		/// <summary>Date and time the server took the payment.</summary>
 		public DateTime Date = DateTime.Now;
-		public ServerPaymentStatus Status;
+		public ServerPaymentStatus Status = ServerPaymentStatus.Processing;
 		/// <summary>Result code of the payment (0 = success; Global.InitStdResultCodes).</summary>
 		public int ResultCode;
 		/// <summary>Payment system (service-id of "from").</summary>
