@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -470,7 +471,7 @@ namespace MW.Tests
 			throw new MissingFieldException(o.GetType().Name, name);
 		}
 
-		static void Call(object o, Type t, string method, params object[] args)
+		internal static void Call(object o, Type t, string method, params object[] args)
 		{
 			t.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
 		}
@@ -549,14 +550,9 @@ namespace MW.Tests
 					File.Delete(f);
 			});
 			foreach (string f in new string[] { "outbox.txt", "own-number.txt", "sim.txt", "contacts.txt", "shell.txt" })
-				File.Delete(Path.Combine(Device, f));
-			foreach (string f in Directory.GetFiles(Path.Combine(Device, "inbox")))
+				File.Delete(Path.Combine(App.Device, f));
+			foreach (string f in Directory.GetFiles(Path.Combine(App.Device, "inbox")))
 				File.Delete(f);
-		}
-
-		static string Device
-		{
-			get { return App.Device; }
 		}
 
 		/// <summary>A new wallet on the server, registered and confirmed; the program's user is its owner.</summary>
@@ -609,17 +605,38 @@ namespace MW.Tests
 		}
 
 		/// <summary>
-		/// On the UI thread: opens the payment form of the provider, fills the account and the rubles and
-		/// pays (Меню → Оплатить); returns the form.
+		/// On the UI thread: opens the payment form of the provider and fills the account and the rubles
+		/// that are given; returns the form.
 		/// </summary>
-		public static mwPayPaymentView Pay(string provider, string account, string rub)
+		public static mwPayPaymentView Form(string provider, string account = null, string rub = null)
 		{
 			mwPayPaymentView form = new mwPayPaymentView(new Payment(Global.ProviderTree.Providers[provider]));
 			ScreenManager.GoForward(form);
-			form.tbAcc.Value = account;
-			Field<mwMoneyView>(form, "mv").tbRub.Text = rub;
+			if (account != null)
+				form.tbAcc.Value = account;
+			if (rub != null)
+				Field<mwMoneyView>(form, "mv").tbRub.Text = rub;
+			return form;
+		}
+
+		/// <summary>On the UI thread: fills the provider's form and pays (Меню → Оплатить); returns the form.</summary>
+		public static mwPayPaymentView Pay(string provider, string account, string rub)
+		{
+			mwPayPaymentView form = Form(provider, account, rub);
 			Click("Меню", "Оплатить");
 			return form;
+		}
+
+		/// <summary>On the UI thread: fills the registration screen on top and applies it (Применить).</summary>
+		public static void Register(string login, string password, string again, bool bySms)
+		{
+			mwRegistrationView view = Top<mwRegistrationView>();
+			Field<MaskedEdit>(view, "tbLogin").Value = login;
+			Field<TextBox>(view, "tbPass").Text = password;
+			Field<TextBox>(view, "tbPassSubmit").Text = again;
+			if (bySms)
+				Tap(Field<CheckBox>(view, "cbUseSms"));
+			Click("Применить");
 		}
 
 		/// <summary>Waits for the next second: payments made in one second share a transaction number.</summary>
@@ -655,7 +672,13 @@ namespace MW.Tests
 		/// <summary>Writes a file of the device stand-in (own-number.txt, sim.txt, contacts.txt).</summary>
 		public static void DeviceFile(string name, string text)
 		{
-			File.WriteAllText(Path.Combine(Device, name), text);
+			File.WriteAllText(Path.Combine(App.Device, name), text);
+		}
+
+		/// <summary>The node with this text among these.</summary>
+		public static TreeNode Node(TreeNodeCollection nodes, string text)
+		{
+			return nodes.Cast<TreeNode>().Single(n => n.Text == text);
 		}
 
 		/// <summary>Chooses the item with this text in a combo box, as a tap does.</summary>
@@ -673,7 +696,7 @@ namespace MW.Tests
 		/// <summary>SMS the device sent, "recipient\tbody" lines.</summary>
 		public static string[] Outbox()
 		{
-			string f = Path.Combine(Device, "outbox.txt");
+			string f = Path.Combine(App.Device, "outbox.txt");
 			return File.Exists(f) ? File.ReadAllLines(f) : new string[0];
 		}
 	}

@@ -230,7 +230,7 @@ namespace MW.Tests
 				mwAntivirus av = Ui.Top<mwAntivirus>();
 				Assert.Contains(Ui.Texts(av), t => t.StartsWith("Антивирус Касперского – это"));
 				TreeView tree = Ui.Field<TreeView>(av, "tree");
-				tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "1 ПК на 1 год");
+				tree.SelectedNode = Ui.Node(tree.Nodes, "1 ПК на 1 год");
 				Ui.Tap(Ui.Field<Button>(av, "button"));
 				mwPayPaymentView form = Ui.Top<mwPayPaymentView>();
 				Assert.Equal("9261", Ui.Field<Payment>(form, "payment").ProviderID);
@@ -294,8 +294,7 @@ namespace MW.Tests
 			Ui.LoadProviders();
 			Ui.Run(delegate
 			{
-				mwPayPaymentView form = new mwPayPaymentView(new Payment(Global.ProviderTree.Providers["501"]));
-				ScreenManager.GoForward(form);
+				mwPayPaymentView form = Ui.Form("501");
 				Ui.Click("Меню", "Выбрать банк");
 				mwBankSelector sel = Ui.Top<mwBankSelector>();
 				Ui.Pick(Ui.Field<ComboBox>(sel, "cbRegion"), "Московская область");
@@ -316,8 +315,7 @@ namespace MW.Tests
 			Ui.DeviceFile("sim.txt", "Папа\t89162223344\n");
 			Ui.Run(delegate
 			{
-				mwPayPaymentView form = new mwPayPaymentView(new Payment(Global.ProviderTree.Providers["101"]));
-				ScreenManager.GoForward(form);
+				mwPayPaymentView form = Ui.Form("101");
 				Ui.Click("Меню", "Выбрать номер");
 				mwContactListView view = Ui.Top<mwContactListView>();
 				ListView lv = Ui.Field<ListView>(view, "lvContacts");
@@ -335,8 +333,7 @@ namespace MW.Tests
 
 				Clipboard.SetText("+79165556677");
 				ContextMenu menu = form.tbAcc.ContextMenu;
-				typeof(Menu).Assembly.GetType("System.Windows.Forms.ContextMenu").GetMethod("OnPopup",
-					System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(menu, new object[] { System.EventArgs.Empty });
+				Ui.Call(menu, typeof(ContextMenu), "OnPopup", System.EventArgs.Empty);
 				MenuItem paste = menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Вставить");
 				Assert.True(paste.Enabled);
 				paste.PerformClick();

@@ -15,11 +15,6 @@ namespace MW.Tests
 			Ui.Reset();
 		}
 
-		static TreeNode Node(TreeNodeCollection nodes, string text)
-		{
-			return nodes.Cast<TreeNode>().Single(n => n.Text == text);
-		}
-
 		[Fact]
 		public void Job09_PayAProviderFromTheTreeWithItsCommissionNote()
 		{
@@ -29,9 +24,9 @@ namespace MW.Tests
 			{
 				Ui.Choose("Провести платёж");
 				TreeView tree = Ui.Field<TreeView>(Ui.Top<mwProvidersView>(), "tree");
-				TreeNode group = Node(tree.Nodes, "Мобильная связь");
+				TreeNode group = Ui.Node(tree.Nodes, "Мобильная связь");
 				tree.SelectedNode = group;
-				tree.SelectedNode = Node(group.Nodes, "Билайн");
+				tree.SelectedNode = Ui.Node(group.Nodes, "Билайн");
 				mwPayPaymentView form = Ui.Top<mwPayPaymentView>();
 				Assert.Contains(Ui.Texts(form), t => t.StartsWith("Внимание! Комиссия: 2"));
 				form.tbAcc.Value = "9161234567";
@@ -144,10 +139,7 @@ namespace MW.Tests
 			Ui.LoadProviders();
 			Ui.Run(delegate
 			{
-				mwPayPaymentView form = new mwPayPaymentView(new Payment(Global.ProviderTree.Providers["101"]));
-				ScreenManager.GoForward(form);
-				form.tbAcc.Value = "9161234567";
-				Ui.Field<mwMoneyView>(form, "mv").tbRub.Text = "50";
+				Ui.Form("101", "9161234567", "50");
 				Ui.Click("Меню", "Добавить в избранное");
 				Ui.Top<mwSingleInput>().Value = "Мама";
 				Ui.Click("Применить");

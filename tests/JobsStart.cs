@@ -38,17 +38,6 @@ namespace MW.Tests
 			});
 		}
 
-		static void FillRegistration(string login, string password, bool bySms)
-		{
-			mwRegistrationView view = Ui.Top<mwRegistrationView>();
-			Ui.Field<MaskedEdit>(view, "tbLogin").Value = login;
-			Ui.Field<TextBox>(view, "tbPass").Text = password;
-			Ui.Field<TextBox>(view, "tbPassSubmit").Text = password;
-			if (bySms)
-				Ui.Tap(Ui.Field<CheckBox>(view, "cbUseSms"));
-			Ui.Click("Применить");
-		}
-
 		[Fact]
 		public void Job03_RegisterOverInternetThenTheCodeComesBySms()
 		{
@@ -58,7 +47,7 @@ namespace MW.Tests
 				ScreenManager.GoForward(new mwRegistrationView(Global.User));
 				MaskedEdit phone = Ui.Field<MaskedEdit>(Ui.TopScreen, "tbLogin");
 				Ui.Type(phone, "4957654321");
-				FillRegistration(phone.Value, "Kx7#mQ2p", false);   // warned of, emptied: typed again from its start
+				Ui.Register(phone.Value, "Kx7#mQ2p", "Kx7#mQ2p", false);   // warned of, emptied: typed again from its start
 				Ui.Type(phone, login);
 				Assert.Equal(Ui.Masked(login), phone.Text);
 				Ui.Click("Применить");
@@ -83,7 +72,7 @@ namespace MW.Tests
 			Ui.Run(delegate
 			{
 				ScreenManager.GoForward(new mwRegistrationView(Global.User));
-				FillRegistration(login, "Kx7#mQ2p", true);
+				Ui.Register(login, "Kx7#mQ2p", "Kx7#mQ2p", true);
 			});
 			Assert.Contains("+79990000000\tMR" + login + "P:Kx7#mQ2p", Ui.Outbox());
 			Boxes.Expect("SMS отправлена!\nДождитесь SMS с кодом подтверждения");

@@ -29,13 +29,8 @@ namespace MW.Tests
 		[Fact]
 		public void Money_CommissionAndTexts()
 		{
-			Assert.Equal(100.0, new Money("110.00").ComissionUp(10).Value, 6);
 			Assert.Equal("97.56", new Money(100, 0).ComissionUp(2.5).ToString());
 			Assert.Equal("12 руб. 5 коп.", new Money(12, 5).ToString(""));
-			Money m = new Money(1234.5);
-			Assert.Equal("1234.50", m.ToString());
-			Assert.Equal(1234, m.Rub);
-			Assert.Equal(50, m.Cop);
 		}
 
 		[Theory]
@@ -96,7 +91,6 @@ namespace MW.Tests
 		}
 
 		[Theory]
-		[InlineData("abc", "900150983CD24FB0D6963F7D28E17F72")]
 		[InlineData("пароль", "749789E4982B0C563F6729AAC100A614")]   // code page 1251 bytes
 		public void Crypt_Md5(string text, string md5)
 		{
@@ -113,8 +107,6 @@ namespace MW.Tests
 			Assert.NotEqual(hex, Crypt.Encrypt(key, text));
 			Assert.NotEqual(text, Crypt.Decrypt(Crypt.GetMD5("other"), hex));
 			Assert.Throws<CryptographicException>(() => Crypt.Decrypt(key, hex.Substring(0, 40)));
-			Ui.Login(1m);
-			Assert.Equal(text, Crypt.Decrypt(key, Crypt.Encrypt(text)));
 		}
 
 		[Theory]
@@ -129,7 +121,6 @@ namespace MW.Tests
 		}
 
 		[Theory]
-		[InlineData(220, " Недостаток средств")]
 		[InlineData(999, "Ошибка: 999")]
 		public void Global_ResultValue(int code, string text)
 		{

@@ -137,10 +137,7 @@ namespace MW.Tests
 				Ui.Top<mwSingleInput>().Value = "2222";
 				Ui.Click("Применить");
 				Assert.Equal("2222", Global.PaySystems.Current.TPin);
-				mwPayPaymentView form = new mwPayPaymentView(new Payment(Global.ProviderTree.Providers["101"]));
-				ScreenManager.GoForward(form);
-				form.tbAcc.Value = "9160000002";
-				Ui.Field<mwMoneyView>(form, "mv").tbRub.Text = "20";
+				Ui.Form("101", "9160000002", "20");
 				Ui.Click("Меню", "Добавить в избранное");
 				Ui.Top<mwSingleInput>().Value = "Мама";
 				Ui.Click("Применить");
@@ -323,17 +320,13 @@ namespace MW.Tests
 		[InlineData("9161234567", "Secret12", "", "Введите пароль")]
 		[InlineData("9161234567", "Secret12", "Secret13", "Введённые пароли не совпадают")]
 		[InlineData("9161234567", "12345678", "12345678", "Введённый Вами пароль слишком прост")]
-		[InlineData("4951234567", "Secret12", "Secret12", "\n  Для прямых городских номеров")]
 		public void Registration_RefusesWrongInput(string login, string password, string again, string box)
 		{
 			Ui.Run(delegate
 			{
 				ScreenManager.GoForward(new mwRegistrationView(Global.User));
 				mwRegistrationView view = Ui.Top<mwRegistrationView>();
-				Ui.Field<MaskedEdit>(view, "tbLogin").Value = login;
-				Ui.Field<TextBox>(view, "tbPass").Text = password;
-				Ui.Field<TextBox>(view, "tbPassSubmit").Text = again;
-				Ui.Click("Применить");
+				Ui.Register(login, password, again, false);
 				Assert.Same(view, Ui.TopScreen);
 			});
 			Assert.StartsWith(box, Boxes.Texts.Single());

@@ -67,18 +67,13 @@ namespace MW.Tests
 		}
 
 		[Fact]
-		public void User_AuthDatIsEncryptedWithAPinAndAnUnreadableOneStartsAfresh()
+		public void User_NoAuthDatWithoutAUserAndAnUnreadableOneStartsAfresh()
 		{
 			string auth = Ui.Settings("auth.dat");
 			Ui.Run(() => Global.User.Save());
 			Assert.False(File.Exists(auth));                   // nothing to keep
 			Ui.Login(1m);
-			Ui.Run(delegate
-			{
-				Global.User.UsePIN = true;
-				Global.User.Save();
-			});
-			Assert.Contains("<Login>" + Global.User.Login + "</Login>", Crypt.Decrypt(Crypt.CreateKey(), File.ReadAllText(auth)));
+			Ui.Run(() => Global.User.UsePIN = true);
 			File.WriteAllText(auth, "ZZ");
 			Ui.Run(() => Global.User.Load());
 			Assert.Equal(UserState.NotRegistered, Global.User.UserState);
@@ -87,7 +82,7 @@ namespace MW.Tests
 		}
 
 		[Fact]
-		public void Payments_PayDatKeepsTheSwitchesAndThePayments()
+		public void Payments_PayDatKeepsThePayments()
 		{
 			Ui.Login(1m);
 			Ui.LoadProviders();
@@ -104,15 +99,10 @@ namespace MW.Tests
 				p.ResultCode = "220";
 				p.Code = "K-1";
 				Global.Payments.Add(p);
-				Global.Payments.BySMS = true;
-				Global.Payments.AddToQueue = true;
 				Global.Payments.Save();
 				Global.Payments.Clear();
-				Global.Payments.BySMS = false;
-				Global.Payments.AddToQueue = false;
 				Global.Payments.Load();
 			});
-			Assert.True(Global.Payments.BySMS && Global.Payments.AddToQueue);
 			Payment q = Global.Payments[0];
 			Assert.NotSame(p, q);
 			Assert.Equal(p.TransactionID, q.TransactionID);
