@@ -33,12 +33,13 @@ namespace MW.Tests
 				Ui.Click("Меню", "Оплатить");
 				Assert.Same(form, Ui.TopScreen);
 				Ui.Field<mwMoneyView>(form, "mv").tbRub.Text = "100";
+				Ui.Field<mwMoneyView>(form, "mv").tbCop.Text = "5";
 				Ui.Click("Меню", "Оплатить");
 				Ui.Top<mwMenuMain>();
 			});
 			Assert.Equal(new[] { "Список провайдеров не загружен. Загрузить сейчас?", "Провайдеры загружены",
 				"Убедитесь, что Вы правильно ввели данные.", "Платёж (916)123-45-67 отправлен" }, Boxes.Texts);
-			Assert.Equal(900m, w.Balance);
+			Assert.Equal(899.95m, w.Balance);
 			Payment p = Global.Payments[0];
 			Assert.Equal("102", p.ProviderID);
 			Assert.Equal(PaymentState.Processing, p.State);

@@ -14,10 +14,11 @@ namespace MW.Tests
 	public class RulesModel
 	{
 		[Theory]
-		[InlineData("12.5", 12, 5, 12.05)]     // the part after the dot is whole kopecks
+		[InlineData("12.5", 12, 50, 12.5)]     // the part after the dot is a fraction of a rouble
+		[InlineData("12.05", 12, 5, 12.05)]
 		[InlineData("100", 100, 0, 100.0)]
 		[InlineData("abc", 0, 0, 0.0)]         // not a sum: empty money, logged
-		[InlineData("7.x", 7, 0, 0.0)]         // what was read before the error stays, Value is 0
+		[InlineData("7.x", 0, 0, 0.0)]
 		public void Money_Parse(string text, int rub, int cop, double value)
 		{
 			Money m = Money.Parse(text);
@@ -30,6 +31,7 @@ namespace MW.Tests
 		public void Money_CommissionAndTexts()
 		{
 			Assert.Equal("97.56", new Money(100, 0).ComissionUp(2.5).ToString());
+			Assert.Equal("97 руб. 56 коп.", new Money(100, 0).ComissionUp(2.5).ToString(""));
 			Assert.Equal("12 руб. 5 коп.", new Money(12, 5).ToString(""));
 		}
 

@@ -111,11 +111,11 @@ namespace MW.Controls
 						get
 						{
 								// Empty fields are written back as "0" into the boxes themselves,
-								// then joined as "rubles.kopecks". For example, 12 and 50 give
-								// "12.50".
+								// then joined as "rubles.kopecks" with two kopeck digits. For
+								// example, 12 and 5 give "12.05".
 								if (tbRub.Value == "") { tbRub.Value = "0"; }
 								if (tbCop.Value == "") { tbCop.Value = "0"; }
-								return Money.Parse(tbRub.Value + "." + tbCop.Value);
+								return Money.Parse(tbRub.Value + "." + tbCop.Value.PadLeft(2, '0'));
 						}
 
 				}

@@ -54,12 +54,12 @@ namespace MW.Core
         /// <param name="value">string (в рублях)</param>
 		public Money(string value)
 		{
-            // The part after the dot is read as a whole number of kopecks, e.g. "12.50" gives 12
-            // and 50. With no dot, Cop is 0.
+            // The part after the dot is read as hundredths, e.g. "12.50" and "12.5" give 12 and
+            // 50. With no dot, Cop is 0.
             string[] s = value.ToString().Split('.');
             this.rub = System.Int32.Parse(s[0]);
             if (s.GetLength(0) == 2)
-                this.cop = System.Int32.Parse(s[1]);
+                this.cop = System.Int32.Parse(s[1].PadRight(2, '0'));
             else
                 this.cop = 0;
 			this.value = this.rub + this.cop/100.0;
@@ -67,9 +67,8 @@ namespace MW.Core
 
         public Money ComissionUp(double cms)
         {
-            Money t = new Money(this.value);
             // This equals value * 100 / (100 + cms), e.g. 110 with cms 10 gives 100.
-            t.value = this.value - this.value * cms / (100 + cms);
+            Money t = new Money(this.value - this.value * cms / (100 + cms));
             return t;
         }
 
@@ -86,8 +85,7 @@ namespace MW.Core
         /// 
         public static Money Parse(string value)
         {
-            // A format error is logged and a non-null Money is still returned. Fields parsed
-            // before the error keep their values, and Value stays 0.
+            // A format error is logged and empty money is returned.
             Money m = null;
             try
             {
@@ -95,7 +93,7 @@ namespace MW.Core
                 string[] s = value.Split('.');
                 m.rub = System.Int32.Parse(s[0]);
                 if (s.GetLength(0) == 2)
-                    m.cop = System.Int32.Parse(s[1]);
+                    m.cop = System.Int32.Parse(s[1].PadRight(2, '0'));
                 else
                     m.cop = 0;
 
@@ -105,6 +103,7 @@ namespace MW.Core
             {
                 string msg = "Неверный формат суммы: " + value;
                 Global.Log(null, exc, msg);
+                m = new Money();
             }
             return m;
         }
