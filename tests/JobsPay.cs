@@ -153,6 +153,7 @@ namespace MW.Tests
 				Assert.Contains("50.00", Ui.Texts(Ui.Top<mwPayDetail>()));
 				Ui.Click("Назад");
 				Ui.Click("Меню", "Оплатить");
+				Assert.Equal("50.00", Global.Payments[0].Amount.ToString());     // credited: no commission for 101
 				Global.AddressBook.Items.Clear();
 				Ui.Click("Меню", "Обновить список");
 				Assert.Equal(new[] { "Мама|9161234567" }, Ui.Rows(lv));

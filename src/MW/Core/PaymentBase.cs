@@ -31,7 +31,7 @@ namespace MW.Core
 			this.fields = new FieldItemGroup();
 			this.Account = String.Empty;
 			this.AccountMasked = String.Empty;
-			this.Amount = new Money();
+			this.Amount = null;
             this.ClientAmount = new Money();
 			this.Comment = String.Empty;
 			this.PayDate = System.DateTime.Now;
@@ -48,7 +48,7 @@ namespace MW.Core
 			this.fields = (FieldItemGroup)provider.Fields.Clone();
 			this.Account = String.Empty;
 			this.AccountMasked = String.Empty;
-			this.Amount = new Money();
+			this.Amount = null;
             this.ClientAmount = new Money();
 			this.Comment = String.Empty;
 			this.PayDate = System.DateTime.Now;

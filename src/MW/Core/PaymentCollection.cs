@@ -131,10 +131,8 @@ namespace MW.Core
             {
                 if (state == p.State)
                     pc.Add(p);
-                // For Online, every payment not in Offline state is added, on top of the
-                // exact-state match above; a payment whose state is Online is therefore added
-                // twice, once by each test.
-                if (state == PaymentState.Online && p.State != PaymentState.Offline)
+                // For Online, every other payment not in Offline state is added too.
+                else if (state == PaymentState.Online && p.State != PaymentState.Offline)
                     pc.Add(p);
             }
 
@@ -245,9 +243,8 @@ namespace MW.Core
 
            Network.Request = sb.ToString();
 
-            // Handlers are added on every call, and this method removes only Finish afterwards,
-            // never Cancel; each send therefore adds one more Cancel subscription to the same
-            // Network object unless a cancel replaces it.
+            // Handlers are added on every call; OnFinishAddPayments removes both, and a cancel
+            // replaces the Network object.
             net.Finish += new EventHandler(OnFinishAddPayments);
             net.Cancel += new EventHandler(OnCancelAddPayments);
 
@@ -353,10 +350,10 @@ namespace MW.Core
             
             if (Network.ResultCode < 0)
             {
-                // On a negative result only this Finish handler is removed; beforeSend and
-                // afterSend are not reset on this path, because the finally block below is never
-                // reached.
+                // On a negative result the handlers are removed; beforeSend and afterSend are not
+                // reset on this path, because the finally block below is never reached.
                 net.Finish -= new EventHandler(OnFinishAddPayments);
+                net.Cancel -= new EventHandler(OnCancelAddPayments);
                 Global.HandleError(Network.ResultCode);
                 return;
             }
@@ -371,10 +368,9 @@ namespace MW.Core
 
                 long transactionID = 0;
 
-                // The loop stops only at the closing response tag; if the reader reaches the end
-                // of input first, Read keeps returning false without moving and this loop never
-                // ends.
-                while (!(reader.Name == "response" && reader.NodeType == XmlNodeType.EndElement))
+                // The loop stops at the closing response tag, or at the end of the input (an
+                // empty <response/>).
+                while (!reader.EOF && !(reader.Name == "response" && reader.NodeType == XmlNodeType.EndElement))
                 {
                     if (reader.Name == "payment" && reader.NodeType == XmlNodeType.Element)
                     {
@@ -480,9 +476,10 @@ namespace MW.Core
                 beforeSend = 0;
                 afterSend = 0;
 
-                // The handler is removed in finally so a later send on the same Network does not
+                // The handlers are removed in finally so a later send on the same Network does not
                 // run this method twice.
                 net.Finish -= new EventHandler(OnFinishAddPayments);
+                net.Cancel -= new EventHandler(OnCancelAddPayments);
             }
         }
 
@@ -544,6 +541,7 @@ namespace MW.Core
             if (Network.ResultCode < 0)
             {
                 net.Finish -= new EventHandler(OnFinishRefreshStatus);
+                net.Cancel -= new EventHandler(OnCancelRefreshStatus);
                 return;
             }
 
@@ -555,12 +553,9 @@ namespace MW.Core
 
                 reader.ReadStartElement("response");
 
-                while (!(reader.Name == "response" && reader.NodeType == XmlNodeType.EndElement))
+                while (!reader.EOF && !(reader.Name == "response" && reader.NodeType == XmlNodeType.EndElement))
                 {
-                    // Unlike the send handler, this also matches payment end elements; a
-                    // non-self-closing payment element is therefore processed twice, the second
-                    // time with null attributes, which throws and ends parsing.
-                    if (reader.Name == "payment")
+                    if (reader.Name == "payment" && reader.NodeType == XmlNodeType.Element)
                     {
                         // при возникновении исключения здесь ничего нельзя делать
                         // потому что тогда не будут сохранены данные о платежах
@@ -616,6 +611,7 @@ namespace MW.Core
             finally
             {
                 net.Finish -= new EventHandler(OnFinishRefreshStatus);
+                net.Cancel -= new EventHandler(OnCancelRefreshStatus);
             }
         }
         public void GetDayReport(DateTime dateFrom, EventHandler e)
