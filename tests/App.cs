@@ -105,6 +105,11 @@ namespace MW.Tests
 				}
 			}
 			Boxes.Handle();
+			if (Ui.CancelWaitBox && Ui.TopScreen is mwWaitControl)
+			{
+				Ui.CancelWaitBox = false;
+				Ui.Click("Отменить");
+			}
 		}
 
 		public void Dispose()
@@ -221,6 +226,8 @@ namespace MW.Tests
 		readonly string answer;
 		/// <summary>The body of the last request.</summary>
 		public string Request;
+		/// <summary>How long each answer waits, in ms.</summary>
+		public int Delay;
 
 		public Canned(string answer)
 		{
@@ -270,9 +277,17 @@ namespace MW.Tests
 					for (int n = 0; n < length; )
 						n += r.Read(body, n, length - n);
 					Request = new string(body);
+					Thread.Sleep(Delay);
 					byte[] a = System.Text.Encoding.UTF8.GetBytes(answer);
-					Write(s, "HTTP/1.1 200 OK\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + a.Length + "\r\nConnection: close\r\n\r\n");
-					s.Write(a, 0, a.Length);
+					try
+					{
+						Write(s, "HTTP/1.1 200 OK\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + a.Length + "\r\nConnection: close\r\n\r\n");
+						s.Write(a, 0, a.Length);
+					}
+					catch (IOException)
+					{
+						// the program cancelled the exchange
+					}
 				}
 			}
 		}
@@ -296,6 +311,8 @@ namespace MW.Tests
 	public static class Ui
 	{
 		public const string Password = "Secret12";
+		/// <summary>The next wait box is cancelled («Отменить») as soon as it shows.</summary>
+		public static volatile bool CancelWaitBox;
 		static int lastLogin = new Random().Next(1000000, 8000000);
 
 		/// <summary>Runs f on the UI thread (inside its message loop) and returns its result.</summary>

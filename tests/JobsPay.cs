@@ -120,7 +120,16 @@ namespace MW.Tests
 				Ui.Pay("101", "9161234567", "100");
 				Ui.Choose("Отчётность");
 				Ui.Choose("Отправленные платежи");
-				mwPayList rows = Ui.Field<mwPayList>(Ui.TopScreen, "paysView");
+			});
+			using (Canned slow = new Canned("<response><result-code>0</result-code></response>"))
+			{
+				slow.Delay = 3000;
+				Ui.CancelWaitBox = true;
+				Ui.Run(() => Ui.Click("Меню", "Обновить"));     // cancelled: the paid form is not gone back to
+			}
+			Ui.Run(delegate
+			{
+				mwPayList rows = Ui.Field<mwPayList>(Ui.Top<mwPaysListView>(), "paysView");
 				Assert.Equal(PaymentState.Processing, Global.Payments[0].State);
 				Ui.Click("Меню", "Обновить");
 				Assert.Equal(PaymentState.Successful, Global.Payments[0].State);

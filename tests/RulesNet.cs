@@ -52,8 +52,35 @@ namespace MW.Tests
 		{
 			Ui.Login(1m);
 			using (Canned.Unreachable())
+			{
 				Ui.Run(() => Global.User.GetBalance());
-			Assert.Equal(new[] { "Невозможно установить соединение.\nПроверьте настройки сети" }, Boxes.Texts);
+				Ui.Run(delegate
+				{
+					ScreenManager.GoForward(new mwRegistrationView(Global.User));
+					Ui.Register(Ui.NewLogin(), "Kx7#mQ2p", "Kx7#mQ2p", false);
+				});
+			}
+			string box = "Невозможно установить соединение.\nПроверьте настройки сети";
+			Assert.Equal(new[] { box, box }, Boxes.Texts);
+			Assert.Equal(UserState.NotRegistered, Global.User.UserState);
+		}
+
+		[Fact]
+		public void Network_CancelInTheWaitBoxGoesBackToTheScreenItCameFrom()
+		{
+			Ui.Login(1m);
+			using (Canned slow = new Canned("<response><result-code>0</result-code></response>"))
+			{
+				slow.Delay = 3000;
+				Ui.Run(delegate
+				{
+					Ui.Choose("Отчётность");
+					Ui.CancelWaitBox = true;
+					Ui.Choose("Баланс");
+					Ui.Top<mwMenuReports>();
+				});
+			}
+			Assert.Empty(Boxes.Texts);
 		}
 
 		[Fact]

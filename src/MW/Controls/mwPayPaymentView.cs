@@ -229,6 +229,7 @@ namespace MW.Controls
 			// Removing a new delegate works because C# delegates compare equal when their target
 			// and method match.
 			Global.Payments.Network.Finish -= new EventHandler(OnFinish);
+			Global.Payments.Network.Cancel -= new EventHandler(OnCancel);
 
 			// After a send, the user is offered the new provider list if the configuration ID
 			// changed.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Runtime.CompilerServices;
+using System.Security;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.WindowsMobile.PocketOutlook;
@@ -291,6 +292,8 @@ namespace MW.Core
 					{
 						try
 						{
+							if (msgInterceptor != null)
+								((MessageInterceptor)msgInterceptor).Dispose();
 							msgInterceptor = new Microsoft.WindowsMobile.PocketOutlook.MessageInterception.MessageInterceptor();
 							((Microsoft.WindowsMobile.PocketOutlook.MessageInterception.MessageInterceptor)msgInterceptor).MessageReceived += new Microsoft.WindowsMobile.PocketOutlook.MessageInterception.MessageInterceptorEventHandler(OnMessageReceived);
 						}
@@ -332,8 +335,8 @@ namespace MW.Core
 			if (AutoCryptPass)
 				reg.Append("  <extra name=\"password-md5\">" + Password + "</extra>");
 			else
-				reg.Append("  <extra name=\"password\">" + Password + "</extra>");
-			reg.Append("  <extra name=\"phone\">" + Login + "</extra>");
+				reg.Append("  <extra name=\"password\">" + SecurityElement.Escape(Password) + "</extra>");
+			reg.Append("  <extra name=\"phone\">" + SecurityElement.Escape(Login) + "</extra>");
 			reg.Append("  <extra name=\"medved\">" + owner + "</extra>");
 			reg.Append("  <extra name=\"forAccept\">0</extra>");
 			reg.Append("</request>");
@@ -361,8 +364,8 @@ namespace MW.Core
 		{
 			if (Network.ResultCode < 0)
 			{
-				net = new Network();
 				Global.HandleError(Network.ResultCode);
+				net = new Network();
 				registrationWorking = false;
 				UserState = UserState.NotRegistered;
 				Save();
@@ -390,6 +393,8 @@ namespace MW.Core
 							{
 								try
 								{
+									if (msgInterceptor != null)
+										((MessageInterceptor)msgInterceptor).Dispose();
 									msgInterceptor = new Microsoft.WindowsMobile.PocketOutlook.MessageInterception.MessageInterceptor();
 									((Microsoft.WindowsMobile.PocketOutlook.MessageInterception.MessageInterceptor)msgInterceptor).MessageReceived += new Microsoft.WindowsMobile.PocketOutlook.MessageInterception.MessageInterceptorEventHandler(OnMessageReceived);
 								}
@@ -474,6 +479,7 @@ namespace MW.Core
 				finally
 				{
 					((MessageInterceptor)msgInterceptor).MessageReceived -= new MessageInterceptorEventHandler(OnMessageReceived);					
+					((MessageInterceptor)msgInterceptor).Dispose();
 				}
 			}
 			catch
@@ -498,8 +504,8 @@ namespace MW.Core
 			reg.Append("<request>");
 			reg.Append("  <protocol-version>4.00</protocol-version>");
 			reg.Append("  <request-type>20</request-type>");
-			reg.Append("  <extra name=\"password\">" + Password + "</extra>");
-			reg.Append("  <extra name=\"phone\">" + Login + "</extra>");
+			reg.Append("  <extra name=\"password\">" + SecurityElement.Escape(Password) + "</extra>");
+			reg.Append("  <extra name=\"phone\">" + SecurityElement.Escape(Login) + "</extra>");
 			reg.Append("  <extra name=\"forAccept\">1</extra>");
 			reg.Append("  <extra name=\"medved\">" + owner + "</extra>");
 			reg.Append("  <extra name=\"acceptCode\">" + Serial + "</extra>");

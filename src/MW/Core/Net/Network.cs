@@ -99,7 +99,8 @@ namespace MW.Core.Net
 
         lock (lockflag)
         {
-          DestroyWaiter();
+          // a cancel has already destroyed the waiter (OnCancel)
+          if (!cancelled) DestroyWaiter();
           if (!cancelled && (resultCode>=0))
           {
             Finish(this,EventArgs.Empty);
@@ -218,7 +219,7 @@ namespace MW.Core.Net
           response = responseStream.ReadToEnd();
         }
 
-        receivedBytes=response.Length;
+        receivedBytes=encoding.GetByteCount(response);
         OverallReceivedBytes+=receivedBytes;
       }
       catch (System.Net.WebException e)
