@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using MW.Controls;
 using MW.Core;
 using MW.Core.Crypt;
@@ -174,8 +175,9 @@ namespace MW.Tests
 		[InlineData("<providers><prv", 0, null)]
 		// a provider without com: the parse stops there
 		[InlineData("<providers><prvgrp id='1' name='A' pos='1'><prv pid='11' pn='B' pos='1'><fgrp>1</fgrp></prv></prvgrp></providers>", 1, null)]
-		// a field without a title: no field group is read
+		// a field without a title is skipped; the groups after it are read
 		[InlineData("<providers><prv pid='11' pn='B' pos='1' com=''><fgrp>1</fgrp></prv><prvfgrp id='1'><field fn='account' fm='\\d{3}' fl='3' ft=''/></prvfgrp></providers>", 1, null)]
+		[InlineData("<providers><prv pid='11' pn='B' pos='1' com=''><fgrp>2</fgrp></prv><prvfgrp id='1'><field fn='x' fm='' fl='0' ft=''/></prvfgrp><prvfgrp id='2'><field fn='account' fm='\\d{3}' fl='0' ft='Счёт'/></prvfgrp></providers>", 1, "\\d{3}")]
 		// an empty mask and length: free text of up to 255 characters
 		[InlineData("<providers><prv pid='11' pn='B' pos='1' com=''><fgrp>1</fgrp></prv><prvfgrp id='1'><field fn='account' fm='' fl='0' ft='Счёт'/></prvfgrp></providers>", 1, "\\w*")]
 		public void ProviderTree_BrokenListsInPrvDat(string xml, int count, string mask)
@@ -192,6 +194,20 @@ namespace MW.Tests
 			Assert.Equal(mask, account == null ? null : account.Mask);
 			if (mask != null)
 				Assert.Equal("255", account.Length);
+		}
+
+		[Fact]
+		public void ProviderTree_AGroupWhoseIdIsNotANumberShowsNoChildren()
+		{
+			Ui.Login(1m);
+			File.WriteAllText(Ui.Settings("prv.dat"), "<providers><prvgrp id='x1' name='Группа' pos='1'><prv pid='11' pn='B' pos='1' com=''/></prvgrp></providers>");
+			Ui.Run(delegate
+			{
+				Global.ProviderTree.Load();
+				Ui.Choose("Провести платёж");
+				TreeView tree = Ui.Field<TreeView>(Ui.Top<mwProvidersView>(), "tree");
+				Assert.Empty(Ui.Node(tree.Nodes, "Группа").Nodes);
+			});
 		}
 
 		[Theory]

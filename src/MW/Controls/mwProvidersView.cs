@@ -109,13 +109,13 @@ namespace MW.Controls
       try
       {
     	// Top-level providers have parent "0". A provider ID that does not parse as an integer is
-    	// logged and treated as 0.
+    	// logged, and the node gets no children.
     	index = (node==null)?0:(int.Parse(((Provider)node.Tag).ID));
       }
       catch(Exception ex)
       {
         Global.Log(this,ex,"Ошибка в структуре XML списка провайдеров");
-    	index = 0;
+    	return;
       }
 
       foreach( Provider provider in Global.ProviderTree.SelectParent(index.ToString()))
@@ -285,10 +285,10 @@ namespace MW.Controls
 
   private void OnTreeKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
   {
-    // EnterPressed is set by KeyDown and cleared only in OnTreeGotFocus, so every key press after
-    // Enter opens the selected node.
+    // EnterPressed is set by KeyDown; the key press of that Enter opens the selected node once.
     if(EnterPressed)
     { 
+      EnterPressed = false;
       SelectNode(tree.SelectedNode);
     }
   }

@@ -118,7 +118,7 @@ namespace MW.Core
 
 		private void Send()
 		{
-            this.providers.Clone();
+            backupCollection = (ProviderTreeCollection)this.providers.Clone();
 			
             net = new Network();
             
@@ -326,10 +326,10 @@ namespace MW.Core
 						fi.Length = node.ChildNodes[j].Attributes.GetNamedItem("fl").Value;
 						fi.Title = node.ChildNodes[j].Attributes.GetNamedItem("ft").Value;
 						
-						// An empty title or name leaves the whole method. Later groups are not
-						// added, and providers are not bound to their fields.
-						if (fi.Title == null || fi.Title == "") return;
-						if (fi.Name == null || fi.Name == "") return;
+						// A field with an empty title or name is skipped; the rest of its group and
+						// the later groups are read.
+						if (fi.Title == null || fi.Title == "") continue;
+						if (fi.Name == null || fi.Name == "") continue;
 						if (fi.Mask == null || fi.Mask == "")
 							fi.Mask = "\\w*";
 						// An empty length or "0" becomes "255".
