@@ -349,6 +349,20 @@ namespace MW.Tests
 			Run<object>(delegate { a(); return null; });
 		}
 
+		/// <summary>Runs a step on the UI thread of a Smartphone (MW_PLATFORM): keys, typed dates, its soft keys.</summary>
+		public static void Smartphone(Action a)
+		{
+			Environment.SetEnvironmentVariable("MW_PLATFORM", "Smartphone");
+			try
+			{
+				Run(a);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MW_PLATFORM", null);
+			}
+		}
+
 		/// <summary>Waits (UI thread running its loop) until cond holds on the UI thread.</summary>
 		public static void WaitFor(Func<bool> cond, string what)
 		{

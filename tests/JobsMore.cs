@@ -68,6 +68,17 @@ namespace MW.Tests
 				App.Server.Bills.Add(outgoing);
 			}
 			Boxes.Answer("Вы действительно хотите", DialogResult.Yes);
+			Ui.Smartphone(delegate     // the period is typed
+			{
+				Ui.Choose("Счета");
+				Ui.Choose("Входящие счета");
+				Ui.Field<SimpleDatePicker>(Ui.TopScreen, "simplecalendarTo").Text = "31.02.2024";
+				Ui.Click("Далее");
+				Ui.Top<mwBillsPayView>();
+				ScreenManager.GoHome();
+			});
+			Assert.Equal(new[] { "Период введён не корректно" }, Boxes.Texts);
+			Boxes.Forget();
 			Ui.Run(delegate
 			{
 				Ui.Choose("Счета");
@@ -147,6 +158,7 @@ namespace MW.Tests
 		{
 			bool bar = false;
 			ControlEventHandler added = delegate(object sender, ControlEventArgs e) { bar |= e.Control is ProgressBar; };
+			int height = Ui.Run(() => ScreenManager.MainForm.Height);
 			Boxes.Answer("Установить сейчас?", DialogResult.Yes);
 			Ui.Run(delegate
 			{
@@ -174,6 +186,7 @@ namespace MW.Tests
 			Assert.EndsWith("mw.cab", File.ReadAllText(shell).Trim());
 			Assert.Equal(mwUpdateView.MSG_UPDATENOW, mwUpdateView.bAutoUpdate.Text);
 			Assert.False(ScreenManager.MainForm.Controls.OfType<ProgressBar>().Any());
+			Assert.Equal(height, Ui.Run(() => ScreenManager.MainForm.Height));     // the bar's strip is given back
 		}
 
 		[Fact]
@@ -209,7 +222,11 @@ namespace MW.Tests
 				Assert.Equal("200", Ui.Field<Payment>(form, "payment").ProviderID);
 				Assert.False(Ui.Field<mwMoneyView>(form, "mv").tbRub.Enabled);
 				form.tbAcc.Value = "9161234567";
-				((MaskedEdit)Ui.Field<System.Collections.ArrayList>(form, "alfields")[0]).Text = "Привет";
+				MaskedEdit text = (MaskedEdit)Ui.Field<System.Collections.ArrayList>(form, "alfields")[0];
+				Ui.Call(text, typeof(MaskedEdit), "OnKeyDown", new KeyEventArgs(Keys.Delete));
+				Ui.Call(text, typeof(MaskedEdit), "OnKeyUp", new KeyEventArgs(Keys.Delete));
+				Assert.False(text.ReadOnly);     // free text: Delete does not lock it
+				text.Text = "Привет";
 				Ui.Click("Меню", "Оплатить");
 			});
 			Assert.Equal(98m, w.Balance);
@@ -220,6 +237,17 @@ namespace MW.Tests
 		public void Job24_AntivirusPlatformProductTariffOpenTheForm()
 		{
 			Ui.Login(100m);
+			Ui.LoadProviders();
+			Ui.Smartphone(delegate
+			{
+				foreach (Provider p in Global.ProviderTree.SelectParent("920"))
+					Global.ProviderTree.Providers.Remove(p);
+				Ui.Choose("Антивирусы");
+				Ui.Choose("Для настольных ПК");
+				Ui.Click("Выбрать");     // a list without products for this platform: nothing to choose
+				Ui.Top<mwMenuAntivirSoftName>();
+				ScreenManager.GoHome();
+			});
 			Ui.LoadProviders();
 			Ui.Run(delegate
 			{
@@ -263,18 +291,25 @@ namespace MW.Tests
 		public void Job26_HelpSmsForANewCodeAndPasswordAndAboutWithUpdate()
 		{
 			Wallet w = Ui.Login(100m);
-			Ui.DeviceFile("own-number.txt", "+7" + w.Login);
 			Ui.Run(delegate
 			{
 				Ui.Choose("Справка");
 				Ui.Choose("Помощь");
 				Ui.Click("SMS", "Получить код подтверждения");
+				Ui.Click("SMS", "Получить код подтверждения");     // asked twice, answered once
 			});
-			Ui.WaitFor(() => Global.User.Serial != "12345", "the new code");
+			File.WriteAllText(Path.Combine(App.Device, "inbox", "code.tmp"), "7015\nВаш новый код подтверждения = 54321");
+			File.Move(Path.Combine(App.Device, "inbox", "code.tmp"), Path.Combine(App.Device, "inbox", "code.sms"));
+			Ui.WaitFor(() => Global.User.Serial == "54321", "the answer");
+			System.Threading.Thread.Sleep(1000);
+			Assert.Single(Boxes.Texts, t => t.Contains("\"54321\" получен!"));
+			Ui.DeviceFile("own-number.txt", "+7" + w.Login);
+			Ui.Run(() => Ui.Click("SMS", "Получить код подтверждения"));
+			Ui.WaitFor(() => Global.User.Serial != "54321", "the new code");
 			Assert.Equal(w.Code, Global.User.Serial);
 			Ui.Run(() => Ui.Click("SMS", "Получить пароль"));
 			Ui.WaitFor(() => Global.User.Password == w.PasswordMd5, "the new password");
-			Assert.Equal(new[] { "7015\tmc", "7015\tmp" }, Ui.Outbox());
+			Assert.Equal(new[] { "7015\tmc", "7015\tmc", "7015\tmc", "7015\tmp" }, Ui.Outbox());
 			Boxes.Expect("Ваш новый код подтверждения \"" + w.Code + "\" получен!");
 			Ui.Run(delegate
 			{

@@ -43,6 +43,14 @@ namespace MW.Tests
 			Payment p = Global.Payments[0];
 			Assert.Equal("102", p.ProviderID);
 			Assert.Equal(PaymentState.Processing, p.State);
+			Ui.Smartphone(delegate     // a field that gets the focus below the panel scrolls the form
+			{
+				mwPayPaymentView form = Ui.Form("501");
+				Control rub = Ui.Field<mwMoneyView>(form, "mv").tbRub, comment = Ui.Field<TextBox>(form, "tbComment");
+				for (int i = 0; i < 10; i++)
+					(i % 2 == 0 ? rub : comment).Focus();     // both below the first page
+				Assert.InRange(comment.Bottom + form.contents.Top, form.ClientSize.Height / 2, form.ClientSize.Height);     // not past the end
+			});
 		}
 
 		[Fact]
@@ -135,6 +143,11 @@ namespace MW.Tests
 				Assert.Equal(PaymentState.Successful, Global.Payments[0].State);
 				Ui.Click("Меню", "Подробнее...");
 				Assert.Contains("Проведён", Ui.Texts(Ui.Top<mwPayDetail>()));
+				AutoScrollPanel panel = Ui.Field<AutoScrollPanel>(Ui.TopScreen, "panel");
+				Ui.Call(panel, typeof(AutoScrollPanel), "OnKeyDown", new KeyEventArgs(Keys.Up));       // at the top already
+				for (int i = 0; i < 40; i++)
+					Ui.Call(panel, typeof(AutoScrollPanel), "OnKeyDown", new KeyEventArgs(i < 20 ? Keys.Down : Keys.Up));
+				Assert.Equal(0, panel.contents.Top);
 				Ui.Click("Назад");
 				Ui.Click("Меню", "Очистить список");
 				Assert.Empty(rows.Items);
@@ -180,6 +193,20 @@ namespace MW.Tests
 		{
 			Ui.Login(1000m);
 			Ui.LoadProviders();
+			Ui.Smartphone(delegate     // the date is typed
+			{
+				Ui.Choose("Отчётность");
+				Ui.Choose("Дневной отчёт");
+				mwDayReportView view = Ui.Top<mwDayReportView>();
+				foreach (string date in new[] { "31.02.2024", "1_.05.2024" })
+				{
+					Ui.Field<SimpleDatePicker>(view, "simplecalendar").Text = date;
+					Ui.Click("Далее");
+					Assert.Same(view, Ui.TopScreen);
+				}
+				ScreenManager.GoHome();
+			});
+			Assert.Equal(new[] { "Дата введена не корректно", "Дата введена не корректно" }, Boxes.Texts);
 			Ui.Run(delegate
 			{
 				Ui.Pay("101", "9161234567", "100");

@@ -118,6 +118,9 @@ namespace MW.Tests
 				Ui.Choose("Настройки");
 				Ui.Choose("Авторизация");
 				mwLoginView view = Ui.Top<mwLoginView>();
+				Ui.Type(Ui.Field<PasswordTextBox>(view, "tbPassword"), "\b");     // erases the «<Зашифрован>» hint
+				Ui.Click("Применить");
+				Assert.Same(view, Ui.TopScreen);
 				Ui.Type(Ui.Field<PasswordTextBox>(view, "tbPassword"), "NewPass9");
 				Ui.Tap(Ui.Field<CheckBox>(view, "cbUsePin"));
 				Ui.Type(Ui.Field<PasswordTextBox>(view, "tbPin"), "1234");
@@ -125,6 +128,7 @@ namespace MW.Tests
 				Ui.Click("Применить");
 				Ui.Top<mwMenuMain>();
 			});
+			Assert.Equal(new[] { "Введите пароль" }, Boxes.Texts);
 			string text = File.ReadAllText(Ui.Settings("auth.dat"));
 			Assert.False(text.StartsWith("<"));
 			Ui.Run(delegate

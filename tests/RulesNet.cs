@@ -345,6 +345,20 @@ namespace MW.Tests
 		}
 
 		[Fact]
+		public void Bills_StatusesOfAListWithOnlyBillsOfTheOtherDirection()
+		{
+			Ui.Login(1m);
+			using (new Canned("<response><result-code>0</result-code><bills count=\"1\"><bill id=\"8\" status=\"0\" dir=\"0\"/></bills></response>"))
+				Ui.Run(delegate
+				{
+					ScreenManager.GoForward(new mwBillsListView(BillDirection.Out, DateTime.Today, DateTime.Today));
+					Ui.Click("Меню", "Обновить список");
+					Ui.Click("Меню", "Обновить статус");
+					Assert.Empty(Ui.Rows(Ui.Field<ListView>(Ui.TopScreen, "billsList")));
+				});
+		}
+
+		[Fact]
 		public void Bills_PayingABillRevokedMeanwhileIsRefused()
 		{
 			Wallet issuer = Ui.NewWallet(0m);

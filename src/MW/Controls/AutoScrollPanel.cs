@@ -191,7 +191,7 @@ namespace MW.Controls
             if (c.Focused)
             {
                 if (c.Bottom > Height)
-                    vs.Value += 2 * c.Height;
+                    vs.Value = Math.Min(vs.Value + 2 * c.Height, Math.Max(vs.Minimum, vs.Maximum - vs.LargeChange + 1));
                 else
                     if (c.Top < Height)
                         ScrollToTop();
@@ -315,17 +315,16 @@ namespace MW.Controls
 		/// </summary>
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
-			// Stepping past Minimum or Maximum makes ScrollBar.Value throw
-			// ArgumentOutOfRangeException, because the value is not clamped here.
+			// The value stops at the top, and at the bottom where the last page is shown.
 			base.OnKeyDown (e);
 
 			// Если нажата кнопка Down 
 			if(e.KeyCode == System.Windows.Forms.Keys.Down)
-			    vs.Value = vs.Value + vs.SmallChange;
+			    vs.Value = Math.Min(vs.Value + vs.SmallChange, Math.Max(vs.Minimum, vs.Maximum - vs.LargeChange + 1));
 
 			// Если нажата кнопка Up
 			if(e.KeyCode == System.Windows.Forms.Keys.Up)
-			    vs.Value = vs.Value - vs.SmallChange;
+			    vs.Value = Math.Max(vs.Value - vs.SmallChange, vs.Minimum);
 		}
 
         public void ScrollToTop()

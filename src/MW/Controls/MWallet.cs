@@ -662,7 +662,8 @@ namespace MW.Controls {
         }
       }
 
-      if (mode == DateTimePickerMode.Period && date1 > date2) {
+      // a date that does not exist reads as Date.MaxValue (SimpleDatePicker)
+      if (mode == DateTimePickerMode.Period && (date1 > date2 || date2 == Date.MaxValue)) {
         ScreenManager.ShowMessageBox(msg2, "", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
         ScreenManager.GetCurrentScreenItem().GetControl().Focus();
         return false;

@@ -446,7 +446,8 @@ namespace MW.Controls {
 		/// 
 		/// <summary>Handles key presses before they reach the text box.</summary>
 		protected override void OnKeyDown( KeyEventArgs e) {
-			if (e.KeyCode == Keys.Delete) this.ReadOnly = true;
+			// Delete is blocked in a masked field until OnKeyUp; a field with no mask lets it delete.
+			if (e.KeyCode == Keys.Delete && this.StdInputMask != InputMaskType.None) this.ReadOnly = true;
 			switch (e.KeyData) {
 				case Keys.Up:
 				case Keys.Down:

@@ -29,13 +29,14 @@ namespace MW.Controls
                 return;
             }
 
-            if (char.IsControl(e.KeyChar) == false && useMsg == true)
+            // Backspace and the paste key (Ctrl+V) edit the field as a printable key does.
+            if ((char.IsControl(e.KeyChar) == false || e.KeyChar == '\b' || e.KeyChar == (char)22) && useMsg == true)
             {
                 //мы в режиме редактирования
                 pwEditModeChanged = true;
 
-                // Only the first printable key clears the field, which removes the hint text put
-                // there by the Text setter.
+                // Only the first such key clears the field, which removes the hint text put there
+                // by the Text setter.
                 if (pwIsFirstChar == true)
                 {
                     this.Text = "";
@@ -71,6 +72,10 @@ namespace MW.Controls
                 {
                     base.Text = pwdMsg;
                     this.BackColor = SystemColors.Info;
+                    // The hint stands for the stored value again: unmasked, untouched.
+                    this.PasswordChar = '\0';
+                    pwIsFirstChar = true;
+                    pwEditModeChanged = false;
 
                 }
                 else

@@ -30,16 +30,20 @@ namespace MW.Controls
 			base.OnKeyDown(e);
 		}
 
+		/// <summary>
+		/// A date that does not exist, or one not filled in, reads as DateTime.MaxValue, which the
+		/// date screens refuse.
+		/// </summary>
 		public DateTime Value
 		{
 			get
 			{
-				int d = Int32.Parse(this.Text.Substring(0,2));
-				int m = Int32.Parse(this.Text.Substring(3,2));
-				int y = Int32.Parse(this.Text.Substring(6,4));
-				DateTime val = DateTime.Today;
+				DateTime val = DateTime.MaxValue;
 				try
 				{
+					int d = Int32.Parse(this.Text.Substring(0,2));
+					int m = Int32.Parse(this.Text.Substring(3,2));
+					int y = Int32.Parse(this.Text.Substring(6,4));
 					val = new DateTime(y, m, d);
 				}
 				catch

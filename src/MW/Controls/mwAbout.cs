@@ -175,8 +175,8 @@ namespace MW.Controls
 
 
 		/// <summary>
-		/// Mode 0 waits for a new confirmation code and any other value waits for a new password. A
-		/// new interceptor is created on each call.
+		/// Mode 0 waits for a new confirmation code and any other value waits for a new password. The
+		/// screen keeps one interceptor, on which each kind of answer has one handler.
 		/// </summary>
 		void CheckSmsResult(int mode)
 		{
@@ -186,7 +186,10 @@ namespace MW.Controls
 				{
 					try
 					{
-						MessageInterceptor mi = new MessageInterceptor();							
+						if (msgInterceptor == null)
+							msgInterceptor = new MessageInterceptor();
+						MessageInterceptor mi = (MessageInterceptor)msgInterceptor;
+						mi.MessageReceived -= new MessageInterceptorEventHandler(msgInterceptor_SerialReceived);
 						mi.MessageReceived += new MessageInterceptorEventHandler(msgInterceptor_SerialReceived);
 					}
 					catch
@@ -213,7 +216,10 @@ namespace MW.Controls
 				{
 					try
 					{
-						MessageInterceptor mi = new MessageInterceptor();							
+						if (msgInterceptor == null)
+							msgInterceptor = new MessageInterceptor();
+						MessageInterceptor mi = (MessageInterceptor)msgInterceptor;
+						mi.MessageReceived -= new MessageInterceptorEventHandler(msgInterceptor_PasswordReceived);
 						mi.MessageReceived += new MessageInterceptorEventHandler(msgInterceptor_PasswordReceived);
 					}
 					catch

@@ -374,7 +374,7 @@ namespace MW.Controls
 				}
 			}
 
-			if (bills.Count != 0)
+			if (billsList.Items.Count != 0)
 			{
 				billsList.Items[0].Focused   = true;
 				billsList.Items[0].Selected  = true;

@@ -169,6 +169,7 @@ namespace MW.Controls
 				return;
 			}
 			Controls.Remove(updateProgress);
+			Height = Height + updateProgress.Height;
 			try
 			{
 				updateProgress.Hide();
@@ -184,7 +185,7 @@ namespace MW.Controls
             try
             { 
 			    updateProgress.Height = 10;
-			    // The form shrinks by the bar height; RemoveUpdateProgress does not grow it back.
+			    // The form shrinks by the bar height until RemoveUpdateProgress grows it back.
 			    Height = Height - updateProgress.Height;
 			    updateProgress.Bounds = new Rectangle(0, ClientRectangle.Height - updateProgress.Height, ClientRectangle.Width, updateProgress.Height);
 			    updateProgress.Minimum = 0;

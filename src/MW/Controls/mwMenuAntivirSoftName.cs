@@ -33,10 +33,10 @@ namespace MW.Controls
             // Создание базового Image-листа
             this.ImageList = new ImageList();
             Bitmap b = new Bitmap(Global.Asm.GetManifestResourceStream("MW.Resources.Icons.Menu.antivirus1.gif"));
-            this.ImageList.Images.Add(b);
-            // Every row uses image index 0, so this one icon sets ImageSize. Rows are its height
-            // plus 5 px.
+            // Every row uses image index 0, so this one icon sets ImageSize, before it is added.
+            // Rows are its height plus 5 px.
             this.ImageList.ImageSize = new Size(b.Width, b.Height);
+            this.ImageList.Images.Add(b);
             this.ItemHeight = this.ImageList.ImageSize.Height + 5;
             ListItem item;
 
@@ -73,8 +73,8 @@ namespace MW.Controls
         }
         private void OnItemActivate(object sender, System.EventArgs e)
         {
-            // Rows with no Provider in Tag are ignored.
-            if (this.Items[this.SelectedIndex].Tag == null) return;
+            // An empty list and rows with no Provider in Tag are ignored.
+            if (this.Items.Count == 0 || this.Items[this.SelectedIndex].Tag == null) return;
 
             // Переход на следующий шаг
             string action = ((Provider)this.Items[this.SelectedIndex].Tag).ID;
