@@ -74,6 +74,7 @@ namespace MW.Controls
 			if (MW.Core.Crypt.Crypt.GetMD5(pinBox.Text) == MW.Core.Global.User.PIN)
 			{
 				ScreenManager.GoHome();
+				g.Dispose();
 				this.Dispose(true);
 			}
 			else

@@ -295,6 +295,7 @@ namespace MW.Controls {
 
       DrawHeader(paybase);
       DrawFields(paybase);
+      graph.Dispose();
 
       if (Device.Platform == Device.PlatformType.PocketPC) {
         button = new Button();
@@ -601,7 +602,8 @@ namespace MW.Controls {
       lTitle.Font = Global.DefFontB;
       lTitle.Location = new Point(0, 3);
       lTitle.Width = Width;
-      lTitle.Height = (int)CreateGraphics().MeasureString(lTitle.Text, lTitle.Font).Height+4;
+      using (Graphics g = CreateGraphics())
+        lTitle.Height = (int)g.MeasureString(lTitle.Text, lTitle.Font).Height+4;
       lTitle.ForeColor = Color.RoyalBlue;
       lTitle.TextAlign = ContentAlignment.TopCenter;
       Controls.Add(lTitle);
@@ -678,7 +680,8 @@ namespace MW.Controls {
 
     protected   override void OnPaint(PaintEventArgs e) {
       base.OnPaint(e);
-      e.Graphics.DrawLine(new Pen(Color.Navy), e.ClipRectangle.Left, lTitle.Bottom + 5, e.ClipRectangle.Width, lTitle.Bottom + 5);
+      using (Pen pen = new Pen(Color.Navy))
+        e.Graphics.DrawLine(pen, e.ClipRectangle.Left, lTitle.Bottom + 5, e.ClipRectangle.Width, lTitle.Bottom + 5);
     }
 
     public   override string Text {

@@ -146,6 +146,7 @@ namespace MW.Controls
     {
         private int inset = 0;
         private bool resizeToParent = false;
+        private Control resizeParent = null;
 
         public AutoResizePanel()
             : base()
@@ -198,10 +199,12 @@ namespace MW.Controls
         protected override void OnParentChanged(System.EventArgs e)
         {
             base.OnParentChanged(e);
+            // The handler follows the parent: it is taken off the previous one.
+            if (this.resizeParent != null)
+                this.resizeParent.Resize -= new EventHandler(parent_Resize);
+            this.resizeParent = this.Parent;
             if (this.Parent != null)
             {
-                // A handler is added each time a parent is set and never removed from the previous
-                // parent, so a control moved between parents keeps listening to the old one.
                 this.Parent.Resize += new EventHandler(parent_Resize);
             }
             if (resizeToParent == true && this.Parent != null)

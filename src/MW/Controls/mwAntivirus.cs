@@ -74,6 +74,7 @@ namespace MW.Controls
 			size  = graph.MeasureString(lextra.Text, lextra.Font);
 			multiplier  = (int)System.Math.Ceiling(size.Width / (this.Width - 6));
 			lextra.Height = lextra.Height * multiplier + 3 * multiplier;
+			graph.Dispose();
 
 			this.Add(lextra);
 

@@ -77,7 +77,7 @@ namespace MW.Controls
 
 		private void InitList()
 		{
-			CreateGraphics();
+			CreateGraphics().Dispose();
 
 			// Add order fixes the image indices that OnFinishGetBills uses: 0 Accept, 1 Invoice, 2
 			// Reject.

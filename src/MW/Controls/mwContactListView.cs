@@ -99,6 +99,7 @@ namespace MW.Controls
 			this.chMobileTelephoneNumber.Text = "Мобильный телефон";
 			this.chMobileTelephoneNumber.Width = (int)this.graph.MeasureString(this.chMobileTelephoneNumber.Text, this.lvContacts.Font).Width + 15;
 			this.lvContacts.Columns.Add(this.chMobileTelephoneNumber);
+			this.graph.Dispose();
 			base.Controls.Add(this.labelSearch);
 			base.Controls.Add(this.filterbox);
 			base.Controls.Add(this.lvContacts);
@@ -297,6 +298,8 @@ namespace MW.Controls
 		private void OnBack(object sender, EventArgs e)
 		{
 			ScreenManager.GoBack();
+			if (this.session != null)
+				((OutlookSession)this.session).Dispose();
 		}
 
 		/// <summary>

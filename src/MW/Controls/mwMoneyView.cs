@@ -37,7 +37,9 @@ namespace MW.Controls
 						// Field widths are measured from one "0" digit. The cast truncates before
 						// multiplying, so an 8.6-pixel digit gives 8 * 7 + 15 = 71 pixels for the
 						// rubles field.
-						SizeF sz = CreateGraphics().MeasureString("0", tbRub.Font);
+						SizeF sz;
+						using (Graphics g = CreateGraphics())
+								sz = g.MeasureString("0", tbRub.Font);
 
 						tbRub.Width = (int)sz.Width * 7 + 15;
 						// The row starts at the panel's current content height, that is, below

@@ -79,6 +79,7 @@ namespace MW.Controls
             size = graph.MeasureString(labelAc.Text, labelAc.Font);
 
             this.Add(labelAc, (int)size.Width);
+            graph.Dispose();
         }
 
 
@@ -151,9 +152,8 @@ namespace MW.Controls
                 MenuItem miCreate = new MenuItem();
                 miCreate.Text = bill.ActionText;
                 miCreate.Click += new EventHandler(this.OnCreateBill);
-                // The create item is added to the main menu itself, while miMenu is never
-                // attached, so the contact and separator items do not show.
-                mainmenu.MenuItems.Add(miCreate);
+                miMenu.MenuItems.Add(miCreate);
+                mainmenu.MenuItems.Add(miMenu);
             }
 
             return mainmenu;

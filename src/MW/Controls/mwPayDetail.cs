@@ -99,7 +99,8 @@ namespace MW.Controls
 
 						// Widths follow the measured text plus padding. For example, a 60.4-pixel
 						// title gives 61 pixels, and the value starts at 64.
-						SizeF sz = CreateGraphics().MeasureString(lblTitle.Text, lblTitle.Font);
+						Graphics g = CreateGraphics();
+						SizeF sz = g.MeasureString(lblTitle.Text, lblTitle.Font);
 						lblTitle.Width = (int)sz.Width + 1;
 						lblTitle.Location = new Point(0, 0);
 
@@ -107,7 +108,8 @@ namespace MW.Controls
 						lblValue.Text = val;
 						lblValue.Font = Global.DefFont;
 
-						sz = CreateGraphics().MeasureString(lblValue.Text, lblValue.Font);
+						sz = g.MeasureString(lblValue.Text, lblValue.Font);
+						g.Dispose();
 						lblValue.Width = (int)sz.Width + 3;
 						lblValue.Location = new Point(lblTitle.Right + 3, 0);
 

@@ -80,6 +80,7 @@ namespace MW.Controls
 				lblPrv.Height);
 			cPrvTitle.Controls.Add(lblPrvTitle);
 			cPrvTitle.Controls.Add(lblPrv);
+			graph.Dispose();
 			// If the header ever gets focus, it passes it on to the account field.
 			cPrvTitle.GotFocus            += new EventHandler(cPrvTitle_GotFocus);
 

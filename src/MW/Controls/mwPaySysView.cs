@@ -102,23 +102,23 @@ namespace MW.Controls
 
 		private void OnRefresh(object sender, EventArgs e)
 		{
-			// Screen rows, the index map and the fetched collection are emptied before the
-			// request.
+			// The fetched collection is emptied before the request; the rows stay until systems
+			// come.
 			psc.Clear();
 
-			alPaySys.Clear();
-			lvPaySys.Items.Clear();
 			psc.GetPaySystems(new EventHandler(OnFinishRefresh));
 		}
 
 		private void OnFinishRefresh(object sender, EventArgs e)
 		{
-			// An empty result keeps the global list unchanged, but the screen stays empty because
-			// its rows are already cleared.
+			// An empty result keeps the global list and the rows unchanged.
 			if (psc.Count == 0)
 				return;
 
-			// The global list is replaced with the fetched systems. Current is not changed here.
+			// The rows and the global list are replaced with the fetched systems. Current is not
+			// changed here.
+			alPaySys.Clear();
+			lvPaySys.Items.Clear();
 			Global.PaySystems.Clear();
 			
 			ListViewItem    item;

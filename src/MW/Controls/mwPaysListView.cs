@@ -75,6 +75,7 @@ namespace MW.Controls
 
                 Graphics gr = this.CreateGraphics();
                 SizeF s = gr.MeasureString(butRefresh.Text, butRefresh.Font);
+                gr.Dispose();
                 // Button is sized to its caption plus padding: 25 px wider and 10 px taller than
                 // the measured text.
                 butRefresh.Width = (int) s.Width + 25;

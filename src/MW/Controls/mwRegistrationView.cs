@@ -55,7 +55,7 @@ namespace MW.Controls
         ScreenManager.MainForm.Height
         );  
 
-      // Kept for the view's lifetime to measure label text for the panel layout.
+      // Measures label text for the panel layout.
       this.graph = this.CreateGraphics();
       panel = new AutoScrollPanel();
       panel.Parent = this;
@@ -77,6 +77,7 @@ namespace MW.Controls
       SizeF sizef = graph.MeasureString(labelLogin.Text,labelLogin.Font);
       // The label is added with its measured text width.
       panel.Add(labelLogin,(int)sizef.Width);
+      this.graph.Dispose();
 
       tbLogin = new MaskedEdit();
       // Ten digits in the shape (ddd)ddd-dd-dd.

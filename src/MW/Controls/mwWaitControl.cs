@@ -122,19 +122,19 @@ namespace MW.Controls
 			this.lTitle = new Label();
             this.lTitle.Text = "Пожалуйста, подождите";
             this.lTitle.Font = Global.DefFontB;
-			int width = (int)base.CreateGraphics().MeasureString(lTitle.Text, lTitle.Font).Width;
+			Graphics g = base.CreateGraphics();
+			int width = (int)g.MeasureString(lTitle.Text, lTitle.Font).Width;
 			this.lTitle.Width = width + 5;
 			this.lTitle.TextAlign = ContentAlignment.TopCenter;
-			// Uses this.Location.Y, so in the centred layout the title is pushed down by the box
-			// offset.
-			this.lTitle.Location = new Point(this.Width/2 - lTitle.Width/2, this.Location.Y + 5);
+			this.lTitle.Location = new Point(this.Width/2 - lTitle.Width/2, 5);
 
 			// lStatusText
 			this.lStatusText = new Label();
             lStatusText.Font = Global.DefFont;
 			// The label starts empty, so this width is only the 5 px padding until SetStatusText
 			// resizes it.
-			width = (int)base.CreateGraphics().MeasureString(lStatusText.Text, lStatusText.Font).Width;
+			width = (int)g.MeasureString(lStatusText.Text, lStatusText.Font).Width;
+			g.Dispose();
 			this.lStatusText.Width = width + 5;
 			this.lStatusText.TextAlign = ContentAlignment.TopCenter;
 			this.lStatusText.Location = new Point(this.Width/2 - lStatusText.Width/2, this.lTitle.Location.Y + this.lTitle.Height + 5);
@@ -158,7 +158,9 @@ namespace MW.Controls
 		public void SetStatusText(object sender, EventArgs e)
 		{
 			this.lStatusText.Text = statusText;
-			int width = (int)base.CreateGraphics().MeasureString(this.lStatusText.Text, this.lStatusText.Font).Width;
+			int width;
+			using (Graphics g = base.CreateGraphics())
+				width = (int)g.MeasureString(this.lStatusText.Text, this.lStatusText.Font).Width;
 			this.lStatusText.Width = width + 5;
 			// Re-centres the label each time because the text width changes with every status.
 			this.lStatusText.Location = new Point(this.Width/2 - lStatusText.Width/2, this.lTitle.Location.Y + this.lTitle.Height + 5);
@@ -171,10 +173,11 @@ namespace MW.Controls
 		{
 			if (Device.Platform != Device.PlatformType.Smartphone)
 			{
-				GraphicsEx gr = GraphicsEx.FromControl(this);
 				// Round frame only when the control is a floating box, not on a full-screen
 				// smartphone layout.
-				gr.DrawRoundRectangle(new PenEx(Color.Navy), e.ClipRectangle, new Size(20, 20));
+				using (GraphicsEx gr = GraphicsEx.FromControl(this))
+				using (PenEx pen = new PenEx(Color.Navy))
+					gr.DrawRoundRectangle(pen, e.ClipRectangle, new Size(20, 20));
 			}
 			base.OnPaint (e);
 		}

@@ -315,9 +315,10 @@ namespace MW.Core
             // Notes starting with "#Q:" are never written.
             if (note.StartsWith("#Q:"))
                 return;
+			System.IO.FileStream fs = null;
 			try
 			{
-                System.IO.FileStream fs= new System.IO.FileStream(Global.AppPath+"\\mwlog.txt",System.IO.FileMode.Append,System.IO.FileAccess.Write);
+                fs= new System.IO.FileStream(Global.AppPath+"\\mwlog.txt",System.IO.FileMode.Append,System.IO.FileAccess.Write);
 				if(fs.CanWrite == false)
 					return;
 				// Each entry is a timestamped block, e.g. "\r\n[time]\r\nnote\r\n\r\n". It is
@@ -328,9 +329,13 @@ namespace MW.Core
 					System.Text.Encoding.Unicode, SupportedEncoding, System.Text.Encoding.Unicode.GetBytes(s));
 				fs.Write(b, 0, b.Length);
 				fs.Flush();
-				fs.Close();			
 			}
 			catch{}
+			finally
+			{
+				if (fs != null)
+					fs.Close();
+			}
 		}
 
 		/// <summary>

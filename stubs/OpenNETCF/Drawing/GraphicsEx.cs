@@ -8,9 +8,9 @@ using System.Windows.Forms;
 namespace OpenNETCF.Drawing
 {
 	/// <summary>
-	/// A pen of one colour, one pixel wide.
+	/// A pen of one colour, one pixel wide; it holds nothing to release.
 	/// </summary>
-	public class PenEx
+	public class PenEx : IDisposable
 	{
 		private Color color;
 
@@ -23,12 +23,16 @@ namespace OpenNETCF.Drawing
 		{
 			get { return color; }
 		}
+
+		public void Dispose()
+		{
+		}
 	}
 
 	/// <summary>
-	/// Drawing surface of a control.
+	/// Drawing surface of a control; Dispose releases it.
 	/// </summary>
-	public class GraphicsEx
+	public class GraphicsEx : IDisposable
 	{
 		private Graphics graphics;
 
@@ -67,6 +71,11 @@ namespace OpenNETCF.Drawing
 				path.CloseFigure();
 				graphics.DrawPath(p, path);
 			}
+		}
+
+		public void Dispose()
+		{
+			graphics.Dispose();
 		}
 	}
 }

@@ -60,7 +60,7 @@ namespace OpenNETCF.Windows.Forms
 			// colour.
 			if (this.state == DrawItemState.Selected)
 			{
-				brush = new SolidBrush(SystemColors.HighlightText);
+				brush = new SolidBrush(SystemColors.Highlight);
 			}
 			else
 			{
@@ -112,7 +112,8 @@ namespace OpenNETCF.Windows.Forms
 			focusRect.Width -= 1;
 			focusRect.Inflate(-1,0);
 			
-			graphics.DrawRectangle( new Pen(SystemColors.Highlight), focusRect);
+			using (Pen pen = new Pen(SystemColors.Highlight))
+				graphics.DrawRectangle(pen, focusRect);
 												
 		}//eof DrawFocusRectangle
 
