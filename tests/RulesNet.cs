@@ -155,6 +155,7 @@ namespace MW.Tests
 			Assert.Equal("4321", Global.PaySystems.Current.TPin);
 			Boxes.Expect("Платёж (916)123-45-67 отправлен");
 			Assert.Equal(90m, w.Balance);
+			Ui.NextSecond();
 			// Баланс, a queued payment and a favourite ask for it too, and keep the PIN typed there.
 			Ui.Run(delegate
 			{
