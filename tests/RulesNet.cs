@@ -279,6 +279,27 @@ namespace MW.Tests
 		}
 
 		[Fact]
+		public void Statuses_APaymentWithContentDoesNotStopTheNextOnes()
+		{
+			Ui.Login(1m);
+			Payment first = new Payment(), second = new Payment();
+			first.TransactionID = 111;
+			second.TransactionID = 222;
+			first.State = second.State = PaymentState.Processing;
+			Ui.Run(delegate
+			{
+				Global.Payments.Add(first);
+				Global.Payments.Add(second);
+			});
+			using (new Canned("<response><result-code>0</result-code><payments-list count=\"2\">"
+				+ "<payment status=\"160\" transaction-number=\"111\" fatal-error=\"true\" final-status=\"true\" result-code=\"130\"><result-msg>нет</result-msg></payment>"
+				+ "<payment status=\"32\" transaction-number=\"222\" fatal-error=\"false\" final-status=\"true\" result-code=\"0\"/></payments-list></response>"))
+				Ui.Run(() => Global.Payments.RefreshStatus());
+			Assert.Equal(PaymentState.Unsuccessful, first.State);
+			Assert.Equal(PaymentState.Successful, second.State);
+		}
+
+		[Fact]
 		public void DayReport_ReadsThePaymentsAndRefusesAnUnreadableCode()
 		{
 			Ui.Login(1m);
@@ -301,27 +322,6 @@ namespace MW.Tests
 				Ui.Run(() => new PaymentCollection().GetDayReport(DateTime.Today, delegate { handled++; }));
 			Assert.Equal(1, handled);
 			Assert.Equal(new[] { " Не совпали имя/код подтверждения" }, Boxes.Texts);
-		}
-
-		[Fact]
-		public void Statuses_APaymentWithContentDoesNotStopTheNextOnes()
-		{
-			Ui.Login(1m);
-			Payment first = new Payment(), second = new Payment();
-			first.TransactionID = 111;
-			second.TransactionID = 222;
-			first.State = second.State = PaymentState.Processing;
-			Ui.Run(delegate
-			{
-				Global.Payments.Add(first);
-				Global.Payments.Add(second);
-			});
-			using (new Canned("<response><result-code>0</result-code><payments-list count=\"2\">"
-				+ "<payment status=\"160\" transaction-number=\"111\" fatal-error=\"true\" final-status=\"true\" result-code=\"130\"><result-msg>нет</result-msg></payment>"
-				+ "<payment status=\"32\" transaction-number=\"222\" fatal-error=\"false\" final-status=\"true\" result-code=\"0\"/></payments-list></response>"))
-				Ui.Run(() => Global.Payments.RefreshStatus());
-			Assert.Equal(PaymentState.Unsuccessful, first.State);
-			Assert.Equal(PaymentState.Successful, second.State);
 		}
 
 		[Fact]
