@@ -658,6 +658,21 @@ namespace MW.Tests
 			return form;
 		}
 
+		/// <summary>
+		/// On the UI thread: saves the provider's form as the favourite «Мама» (Меню → Добавить в избранное)
+		/// and opens the favourites (Провести платёж → Избранные).
+		/// </summary>
+		public static void Favourite(string provider, string account, string rub)
+		{
+			Form(provider, account, rub);
+			Click("Меню", "Добавить в избранное");
+			Top<mwSingleInput>().Value = "Мама";
+			Click("Применить");
+			ScreenManager.GoHome();
+			Choose("Провести платёж");
+			Click("Избранные");
+		}
+
 		/// <summary>On the UI thread: fills the registration screen on top and applies it (Применить).</summary>
 		public static void Register(string login, string password, string again, bool bySms)
 		{

@@ -162,13 +162,7 @@ namespace MW.Tests
 			Ui.LoadProviders();
 			Ui.Run(delegate
 			{
-				Ui.Form("101", "9161234567", "50");
-				Ui.Click("Меню", "Добавить в избранное");
-				Ui.Top<mwSingleInput>().Value = "Мама";
-				Ui.Click("Применить");
-				ScreenManager.GoHome();
-				Ui.Choose("Провести платёж");
-				Ui.Click("Избранные");
+				Ui.Favourite("101", "9161234567", "50");
 				ListView lv = Ui.Field<ListView>(Ui.Top<mwAddressBookView>(), "lvItems");
 				Assert.Equal(new[] { "Мама|9161234567" }, Ui.Rows(lv));
 				Ui.Click("Меню", "Подробнее...");

@@ -95,10 +95,8 @@ namespace MW.Tests
 			Assert.Equal(50m, w.Balance);
 		}
 
-		// Fails on a bug in src: PaymentCollection.OnFinishAddPayments (PaymentCollection.cs:453) builds a log note
-		// from this[transactionID] before it checks that any payment came back; with none (the server's
-		// top-level 150 for a wrong password) that is null, the NullReferenceException is logged and the user
-		// is told nothing instead of «Отправлено 0 платежей из 1».
+		// An answer with no payment in it (the server's top-level 150 for a wrong password, or an empty
+		// <response/>) takes none: the user is told «Отправлено 0 платежей из 1» and nothing hangs.
 		[Fact]
 		public void Payment_WithAWrongPasswordNoneIsTaken()
 		{
@@ -172,13 +170,7 @@ namespace MW.Tests
 				Ui.Top<mwSingleInput>().Value = "2222";
 				Ui.Click("Применить");
 				Assert.Equal("2222", Global.PaySystems.Current.TPin);
-				Ui.Form("101", "9160000002", "20");
-				Ui.Click("Меню", "Добавить в избранное");
-				Ui.Top<mwSingleInput>().Value = "Мама";
-				Ui.Click("Применить");
-				ScreenManager.GoHome();
-				Ui.Choose("Провести платёж");
-				Ui.Click("Избранные");
+				Ui.Favourite("101", "9160000002", "20");
 				Ui.Click("Меню", "Оплатить");
 				Ui.Top<mwSingleInput>().Value = "3333";
 				Ui.Click("Применить");
@@ -226,9 +218,8 @@ namespace MW.Tests
 			Assert.Equal(PaymentState.Offline, Global.Payments[0].State);
 		}
 
-		// Fails on a bug in src: mwPayPaymentView.OnPay hooks OnFinish to Global.Payments.Network also when the
-		// payment goes by SMS, where no exchange ends to unhook it; the next exchange of Global.Payments (here
-		// the status refresh of the sent list) runs it and sends the user to the main menu.
+		// A payment by SMS leaves no handler of its form on Global.Payments.Network, where no exchange would
+		// take it off: the next exchange (the status refresh of the sent list) stays on its screen.
 		[Fact]
 		public void Sms_APaymentBySmsLeavesTheSentListRefreshOnItsScreen()
 		{
