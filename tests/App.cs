@@ -262,34 +262,38 @@ namespace MW.Tests
 				}
 				using (client)
 				{
-					Stream s = client.GetStream();
-					StreamReader r = new StreamReader(s, System.Text.Encoding.ASCII);
-					int length = 0;
-					string line;
-					while (!string.IsNullOrEmpty(line = r.ReadLine()))
-					{
-						if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
-							length = int.Parse(line.Substring(15).Trim());
-						if (line.StartsWith("Expect:", StringComparison.OrdinalIgnoreCase))
-							Write(s, "HTTP/1.1 100 Continue\r\n\r\n");
-					}
-					char[] body = new char[length];
-					for (int n = 0; n < length; )
-						n += r.Read(body, n, length - n);
-					Request = new string(body);
-					Thread.Sleep(Delay);
-					byte[] a = System.Text.Encoding.UTF8.GetBytes(answer);
 					try
 					{
-						Write(s, "HTTP/1.1 200 OK\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + a.Length + "\r\nConnection: close\r\n\r\n");
-						s.Write(a, 0, a.Length);
+						Exchange(client.GetStream());
 					}
 					catch (IOException)
 					{
-						// the program cancelled the exchange
+						// the program cancelled the exchange, or the run ends while one is open
 					}
 				}
 			}
+		}
+
+		void Exchange(Stream s)
+		{
+			StreamReader r = new StreamReader(s, System.Text.Encoding.ASCII);
+			int length = 0;
+			string line;
+			while (!string.IsNullOrEmpty(line = r.ReadLine()))
+			{
+				if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+					length = int.Parse(line.Substring(15).Trim());
+				if (line.StartsWith("Expect:", StringComparison.OrdinalIgnoreCase))
+					Write(s, "HTTP/1.1 100 Continue\r\n\r\n");
+			}
+			char[] body = new char[length];
+			for (int n = 0; n < length; )
+				n += r.Read(body, n, length - n);
+			Request = new string(body);
+			Thread.Sleep(Delay);
+			byte[] a = System.Text.Encoding.UTF8.GetBytes(answer);
+			Write(s, "HTTP/1.1 200 OK\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + a.Length + "\r\nConnection: close\r\n\r\n");
+			s.Write(a, 0, a.Length);
 		}
 
 		static void Write(Stream s, string text)
