@@ -17,7 +17,7 @@ namespace PaymentServer
 	/// <summary>
 	/// The payment server: HTTP front, request dispatch, shared helpers and the SMS side (inbox / outbox of the
 	/// device stand-in). The exchanges of the existing client code are in Exchanges.cs, the ones of the classes
-	/// written anew in Exchanges2.cs.
+	/// written anew in PaySysFavouritesBillsBanks.cs.
 	/// </summary>
 	public partial class Server
 	{
