@@ -50,7 +50,7 @@ namespace MW.Core
             }
             catch (Exception xe)
             {
-                Log((object)null, xe, "Fatal Error");
+                Log(null, xe, "Fatal Error");
                 ScreenManager.ShowMessageBox("Во время работы приложения произошла ошибка\nСоздан отчет: " + Global.AppPath + "\\mwlog.txt", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
             }
             
@@ -624,10 +624,10 @@ namespace MW.Core
         /// <summary>
         /// Show brief handle of error code
         /// </summary>
-        /// <param name="p">Error code</param>
-        internal static void HandleError(int p)
+        /// <param name="code">Error code</param>
+        internal static void HandleError(int code)
         {
-            switch (p)
+            switch (code)
             {
                 // Code 0 is success and shows nothing.
                 case 0:
@@ -636,11 +636,11 @@ namespace MW.Core
                 case 297:
                 case 150:
                 case 330:
-                    ScreenManager.ShowMessageBox(GetResultValue(p), "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
+                    ScreenManager.ShowMessageBox(GetResultValue(code), "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
                     ScreenManager.GoForward(new mwAbout(0));
                     break;
                 case 299:
-                    ScreenManager.ShowMessageBox(GetResultValue(p), "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
+                    ScreenManager.ShowMessageBox(GetResultValue(code), "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
                     // Code 299 means the user is already registered. State is set to Registered
                     // and saved before the login screen opens.
                     User.UserState = UserState.Registered;
@@ -657,7 +657,7 @@ namespace MW.Core
                     ScreenManager.GoForward(new mwLoginView(User));
                     break;
                 default:
-                    ScreenManager.ShowMessageBox(GetResultValue(p), "", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                    ScreenManager.ShowMessageBox(GetResultValue(code), "", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
                     break;
             }
         }

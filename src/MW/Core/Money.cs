@@ -56,7 +56,7 @@ namespace MW.Core
 		{
             // The part after the dot is read as hundredths, e.g. "12.50" and "12.5" give 12 and
             // 50. With no dot, Cop is 0.
-            string[] s = value.ToString().Split('.');
+            string[] s = value.Split('.');
             this.rub = System.Int32.Parse(s[0]);
             if (s.GetLength(0) == 2)
                 this.cop = System.Int32.Parse(s[1].PadRight(2, '0'));
@@ -68,8 +68,7 @@ namespace MW.Core
         public Money ComissionUp(double cms)
         {
             // This equals value * 100 / (100 + cms), e.g. 110 with cms 10 gives 100.
-            Money t = new Money(this.value - this.value * cms / (100 + cms));
-            return t;
+            return new Money(this.value - this.value * cms / (100 + cms));
         }
 
         #endregion

@@ -487,11 +487,8 @@ namespace MW.Core
         {
             StringBuilder sb = new StringBuilder();
 
-            PaymentCollection p = new PaymentCollection();
-
-            // The new collection on the line above is discarded at once; only payments still in
-            // Processing are asked about.
-            p = this.GetState(PaymentState.Processing);
+            // Only payments still in Processing are asked about.
+            PaymentCollection p = this.GetState(PaymentState.Processing);
 
             sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 

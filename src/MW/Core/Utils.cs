@@ -212,9 +212,9 @@ namespace MW.Core
             {
                 // Two bytes per UTF-16 character plus two bytes for the terminator. LocalAlloc
                 // flag 0x40 zero-fills the block, so the copy leaves the terminator as zero.
-                int ansiAllocBufferSize = filename.Length * 2 + 2;
-                IntPtr ansiAllocBuffer = LocalAlloc(0x40, ansiAllocBufferSize);
-                Marshal.Copy(Encoding.Unicode.GetBytes(filename), 0, ansiAllocBuffer, ansiAllocBufferSize - 2);
+                int fileNameBufferSize = filename.Length * 2 + 2;
+                IntPtr fileNameBuffer = LocalAlloc(0x40, fileNameBufferSize);
+                Marshal.Copy(Encoding.Unicode.GetBytes(filename), 0, fileNameBuffer, fileNameBufferSize - 2);
 
                 _SHELLEXECUTEEX shea = new _SHELLEXECUTEEX();
 
@@ -230,11 +230,11 @@ namespace MW.Core
                 shea.lpParameters = IntPtr.Zero;
                 shea.lpVerb = IntPtr.Zero;
                 shea.nShow = 0;
-                shea.lpFile = ansiAllocBuffer;
+                shea.lpFile = fileNameBuffer;
 
                 ShellExecuteEx(ref shea);
                 // The buffer is freed only when no exception is thrown before this line.
-                LocalFree(ansiAllocBuffer);
+                LocalFree(fileNameBuffer);
             }
             catch (Exception ex)
             {
