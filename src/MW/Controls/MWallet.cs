@@ -244,8 +244,6 @@ namespace MW.Controls {
   using MW.Core;
       
   using Microsoft.WindowsCE.Forms;
-#if DEBUG
-#endif
 
   /// <summary>
   /// Базовый абстрактный класс виджета для отображения провайдера
@@ -564,8 +562,6 @@ namespace MW.Controls {
   using System;
   using System.Drawing;
   using System.Windows.Forms;
-#if DEBUG
-#endif
   using MW.Core;
 
   using Date = System.DateTime;

@@ -458,17 +458,17 @@ namespace MW.Controls {
 					break;
 			}
 		}
-		protected override void OnKeyUp( KeyEventArgs keyData) {
+		protected override void OnKeyUp( KeyEventArgs e) {
 			if (this.StdInputMask == InputMaskType.None) {
-				base.OnKeyUp (keyData);
+				base.OnKeyUp (e);
 				return;
 			}
-			int m_int = this._SelectionStart;
+			int position = this._SelectionStart;
 			Select(this._SelectionStart, this._SelectionLength);
-			switch (keyData.KeyData) {
+			switch (e.KeyData) {
 				case Keys.Left: {
-					int index = Prev(m_int);
-					if (index != m_int) {
+					int index = Prev(position);
+					if (index != position) {
 						base.SelectionStart = index;
 						base.SelectionLength = 1;
 						this._SelectionStart = index;
@@ -478,8 +478,8 @@ namespace MW.Controls {
 				}
 				break;
 				case Keys.Right: {
-					int index = Next(m_int);
-					if (index != m_int) {
+					int index = Next(position);
+					if (index != position) {
 						Select(index, 1);
 						base.SelectionStart = index;
 						base.SelectionLength = 1;
@@ -495,7 +495,7 @@ namespace MW.Controls {
 						break;
 					}
 					break;
-				default: base.OnKeyUp (keyData);	break;
+				default: base.OnKeyUp (e);	break;
 			}
 		}
 

@@ -66,10 +66,10 @@ namespace MW.Controls
             headTitle = new System.Windows.Forms.ColumnHeader();
             headTitle.Text = "Название";
             lvItems.Columns.Add(headTitle);
-            System.Windows.Forms.ColumnHeader headSumm;
-            headSumm = new System.Windows.Forms.ColumnHeader();
-            headSumm.Text = "Номер счета";
-            lvItems.Columns.Add(headSumm);
+            System.Windows.Forms.ColumnHeader headAccount;
+            headAccount = new System.Windows.Forms.ColumnHeader();
+            headAccount.Text = "Номер счета";
+            lvItems.Columns.Add(headAccount);
 
             this.Controls.Add(lvItems);
 

@@ -152,29 +152,29 @@ namespace MW.Controls
 			this.lvContacts.Items.Clear();
 			try
 			{
-				foreach (object obj in this.alContacts)
+				foreach (object entry in this.alContacts)
 				{
 					try
 					{
-						if (this.session != null && obj is Contact && ((Contact)obj).FileAs.ToLower().StartsWith(this.filterbox.Text.ToLower()))
+						if (this.session != null && entry is Contact && ((Contact)entry).FileAs.ToLower().StartsWith(this.filterbox.Text.ToLower()))
 						{
-							string[] array = new string[]
+							string[] subItems = new string[]
 							{
-								((Contact)obj).FileAs,
-								((Contact)obj).MobileTelephoneNumber
+								((Contact)entry).FileAs,
+								((Contact)entry).MobileTelephoneNumber
 							};
-							ListViewItem value = new ListViewItem(array);
-							this.lvContacts.Items.Add(value);
+							ListViewItem item = new ListViewItem(subItems);
+							this.lvContacts.Items.Add(item);
 						}
-						if (obj is PhonebookEntry && ((PhonebookEntry)obj).Text.ToLower().StartsWith(this.filterbox.Text.ToLower()))
+						if (entry is PhonebookEntry && ((PhonebookEntry)entry).Text.ToLower().StartsWith(this.filterbox.Text.ToLower()))
 						{
-							string[] array = new string[]
+							string[] subItems = new string[]
 							{
-								((PhonebookEntry)obj).Text,
-								((PhonebookEntry)obj).Address
+								((PhonebookEntry)entry).Text,
+								((PhonebookEntry)entry).Address
 							};
-							ListViewItem value = new ListViewItem(array);
-							this.lvContacts.Items.Add(value);
+							ListViewItem item = new ListViewItem(subItems);
+							this.lvContacts.Items.Add(item);
 						}
 					}
 					catch (Exception)
@@ -194,17 +194,15 @@ namespace MW.Controls
 					// The first row is preselected so activation has an item to report.
 					this.lvContacts.Items[0].Focused = true;
 					this.lvContacts.Items[0].Selected = true;
-					foreach (object obj in this.lvContacts.Columns)
+					foreach (ColumnHeader columnHeader in this.lvContacts.Columns)
 					{
-						ColumnHeader columnHeader = (ColumnHeader)obj;
 						columnHeader.Width = -1;
 					}
 				}
 				else
 				{
-					foreach (object obj in this.lvContacts.Columns)
+					foreach (ColumnHeader columnHeader in this.lvContacts.Columns)
 					{
-						ColumnHeader columnHeader = (ColumnHeader)obj;
 						columnHeader.Width = -2;
 					}
 				}
@@ -224,29 +222,29 @@ namespace MW.Controls
 			this.lvContacts.Items.Clear();
 			try
 			{
-				foreach (object obj in this.alContacts)
+				foreach (object entry in this.alContacts)
 				{
 					try
 					{
-						if (obj is Contact)
+						if (entry is Contact)
 						{
-							string[] array = new string[]
+							string[] subItems = new string[]
 							{
-								((Contact)obj).FileAs,
-								((Contact)obj).MobileTelephoneNumber
+								((Contact)entry).FileAs,
+								((Contact)entry).MobileTelephoneNumber
 							};
-							ListViewItem value = new ListViewItem(array);
-							this.lvContacts.Items.Add(value);
+							ListViewItem item = new ListViewItem(subItems);
+							this.lvContacts.Items.Add(item);
 						}
-						if (obj is PhonebookEntry)
+						if (entry is PhonebookEntry)
 						{
-							string[] array = new string[]
+							string[] subItems = new string[]
 							{
-								((PhonebookEntry)obj).Text,
-								((PhonebookEntry)obj).Address
+								((PhonebookEntry)entry).Text,
+								((PhonebookEntry)entry).Address
 							};
-							ListViewItem value = new ListViewItem(array);
-							this.lvContacts.Items.Add(value);
+							ListViewItem item = new ListViewItem(subItems);
+							this.lvContacts.Items.Add(item);
 						}
 					}
 					catch (Exception)
@@ -263,17 +261,15 @@ namespace MW.Controls
 				{
 					this.lvContacts.Items[0].Focused = true;
 					this.lvContacts.Items[0].Selected = true;
-					foreach (object obj in this.lvContacts.Columns)
+					foreach (ColumnHeader columnHeader in this.lvContacts.Columns)
 					{
-						ColumnHeader columnHeader = (ColumnHeader)obj;
 						columnHeader.Width = -1;
 					}
 				}
 				else
 				{
-					foreach (object obj in this.lvContacts.Columns)
+					foreach (ColumnHeader columnHeader in this.lvContacts.Columns)
 					{
-						ColumnHeader columnHeader = (ColumnHeader)obj;
 						columnHeader.Width = -2;
 					}
 				}
@@ -392,14 +388,14 @@ namespace MW.Controls
 		public MainMenu InitMainMenu()
 		{
 			MainMenu mainMenu = new MainMenu();
-			MenuItem menuItem = new MenuItem();
-			menuItem.Text = "Отменить";
-			menuItem.Click += new EventHandler(this.OnBack);
-			mainMenu.MenuItems.Add(menuItem);
-			MenuItem menuItem1 = new MenuItem();
-			menuItem1.Text = "Все";
-			menuItem1.Click += new EventHandler(this.OnShowAll);
-			mainMenu.MenuItems.Add(menuItem1);
+			MenuItem miCancel = new MenuItem();
+			miCancel.Text = "Отменить";
+			miCancel.Click += new EventHandler(this.OnBack);
+			mainMenu.MenuItems.Add(miCancel);
+			MenuItem miShowAll = new MenuItem();
+			miShowAll.Text = "Все";
+			miShowAll.Click += new EventHandler(this.OnShowAll);
+			mainMenu.MenuItems.Add(miShowAll);
 			return mainMenu;
 		}
 

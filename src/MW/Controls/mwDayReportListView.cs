@@ -104,17 +104,17 @@ namespace MW.Controls
 		{
 			foreach(Payment p in pays)
 			{
-				string [] lv;
+				string [] cells;
 				if(earn)
 				{
-					lv = new string[] {p.Account, p.Amount.ToString()}; 
+					cells = new string[] {p.Account, p.Amount.ToString()}; 
 				} 
 				else
 				{
-					lv = new string[] {p.Provider.Name, p.AccountMasked, p.Amount.ToString()};
+					cells = new string[] {p.Provider.Name, p.AccountMasked, p.Amount.ToString()};
 				}
 
-				ListViewItem item = new ListViewItem(lv);
+				ListViewItem item = new ListViewItem(cells);
 				paysList.Items.Add(item);
 				// paysArray is filled in the same order as the list rows, so a row index maps
 				// directly to its Payment in OnDetail.

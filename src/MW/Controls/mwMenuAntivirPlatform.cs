@@ -78,12 +78,11 @@ namespace MW.Controls
                 switch (this.Items[this.SelectedIndex].Action.ToString())
                 {
                     case "A_PPC":
-                        // These IDs equal mwMenuAntivirSoftName.PRV_ID_PPC and PRV_ID_PC. They
-                        // choose the provider subtree that the next screen lists.
-                        ScreenManager.GoForward(new mwMenuAntivirSoftName("921"));
+                        // These IDs choose the provider subtree that the next screen lists.
+                        ScreenManager.GoForward(new mwMenuAntivirSoftName(mwMenuAntivirSoftName.PRV_ID_PPC));
                         break;
                     case "A_PC":
-                        ScreenManager.GoForward(new mwMenuAntivirSoftName("920"));
+                        ScreenManager.GoForward(new mwMenuAntivirSoftName(mwMenuAntivirSoftName.PRV_ID_PC));
                         break;
                 }
         }

@@ -78,24 +78,23 @@ namespace MW.Controls
 
             // Переход на следующий шаг
             string action = ((Provider)this.Items[this.SelectedIndex].Tag).ID;
-            string s1 = "";
-            string s2 = "";
-            // s1 holds the product description and s2 the download and SMS hint, and both go to
-            // the purchase screen. An ID not listed here still opens that screen, with both texts
-            // empty.
+            string description = "";
+            string hint = "";
+            // The product description and the download and SMS hint both go to the purchase
+            // screen. An ID not listed here still opens that screen, with both texts empty.
             switch (action)
             {
                 case "922":
-                    s1 = "Антивирус Касперского Mobile 6.0 – надежная защита от мобильных вирусов в режиме реального времени для любых моделей смартфонов. Предлагаем 3 вида лицензии: ";
-                    s2 = "Подробнее узнать о продукте и скачать его Вы можете на http://mobile.kaspersky.ru Номер лицензионного ключа будет отправлен Вам по SMS.";
+                    description = "Антивирус Касперского Mobile 6.0 – надежная защита от мобильных вирусов в режиме реального времени для любых моделей смартфонов. Предлагаем 3 вида лицензии: ";
+                    hint = "Подробнее узнать о продукте и скачать его Вы можете на http://mobile.kaspersky.ru Номер лицензионного ключа будет отправлен Вам по SMS.";
                     break;
                 case "923":
-                    s1 = "Антивирусные решения компании Доктор Веб для ПК на 1, 3, и 6 месяцев по специальным ценам!";
-                    s2 = "Подробнее узнать о продуктах и скачать дистрибутивы Вы можете по адресу: http://buy.drweb.com/mobile Номер лицензии будет отправлен Вам по SMS.";
+                    description = "Антивирусные решения компании Доктор Веб для ПК на 1, 3, и 6 месяцев по специальным ценам!";
+                    hint = "Подробнее узнать о продуктах и скачать дистрибутивы Вы можете по адресу: http://buy.drweb.com/mobile Номер лицензии будет отправлен Вам по SMS.";
                     break;
                 case "924":
-                    s1 = "Антивирус Avira AntiVir PersonalEdition Premium Защита от вирусов для персональных компьютеров, работающих под управлением ОС Windows. Предлагаем лицензию на 12 месяцев:";
-                    s2 = "Подробнее узнать о продуктах и скачать его Вы можете на http://www.avira-antivir.ru Номер ключа Вам будет отправлен по SMS. Активация ключа https://license.avira.com/en/fac.html";
+                    description = "Антивирус Avira AntiVir PersonalEdition Premium Защита от вирусов для персональных компьютеров, работающих под управлением ОС Windows. Предлагаем лицензию на 12 месяцев:";
+                    hint = "Подробнее узнать о продуктах и скачать его Вы можете на http://www.avira-antivir.ru Номер ключа Вам будет отправлен по SMS. Активация ключа https://license.avira.com/en/fac.html";
                     break;
                 // "925" is a group rather than a product. It opens this screen again for its own
                 // children and returns early, so no purchase screen is opened.
@@ -103,16 +102,16 @@ namespace MW.Controls
                     ScreenManager.GoForward(new mwMenuAntivirSoftName("925"));
                     return;
                 case "926":
-                    s1 = "Антивирус Касперского – это классическая защита компьютера от вирусов,  троянских и шпионских программ, а также от любого другого вредоносного ПО.";
-                    s2 = "Скачать дистрибутив можно на www.kaspersky.ru/productupdates Номер лицензионного ключа будет отправлен Вам по SMS.";
+                    description = "Антивирус Касперского – это классическая защита компьютера от вирусов,  троянских и шпионских программ, а также от любого другого вредоносного ПО.";
+                    hint = "Скачать дистрибутив можно на www.kaspersky.ru/productupdates Номер лицензионного ключа будет отправлен Вам по SMS.";
                     break;
                 case "927":
-                    s1 = "Kaspersky Internet Security – это программа для комплексной защиты ПК от  вирусов и всех других типов вредоносных программ, а также от хакерских атак и спама.";
-                    s2 = "Скачать дистрибутив можно на www.kaspersky.ru/productupdates Номер лицензионного ключа будет отправлен Вам по SMS.";
+                    description = "Kaspersky Internet Security – это программа для комплексной защиты ПК от  вирусов и всех других типов вредоносных программ, а также от хакерских атак и спама.";
+                    hint = "Скачать дистрибутив можно на www.kaspersky.ru/productupdates Номер лицензионного ключа будет отправлен Вам по SMS.";
                     break;
 
             }
-            ScreenManager.GoForward(new mwAntivirus(action,s1,s2));
+            ScreenManager.GoForward(new mwAntivirus(action,description,hint));
         }
 
         private void OnBackClick(object sender, System.EventArgs e)

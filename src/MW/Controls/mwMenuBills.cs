@@ -33,10 +33,10 @@ namespace MW.Controls
 			// Image indices 0 to 2 follow the order in which the icons are added below.
 			base.ImageList                   = new ImageList();
 			
-			ListItem item1                   = new ListItem();
-			item1.Text                       = "Входящие счета";
-			item1.Action                     = "A_INCPAYS";
-			item1.ImageIndex                 = 0;
+			ListItem itemInBills             = new ListItem();
+			itemInBills.Text                 = "Входящие счета";
+			itemInBills.Action               = "A_INCPAYS";
+			itemInBills.ImageIndex           = 0;
 
 			Bitmap bmpInBills                = new Bitmap(Global.Asm.GetManifestResourceStream("MW.Resources.Icons.Menu.vhodyashie_scheta.gif"));
 			// The image size is taken from the first icon before any image is added, and every
@@ -45,25 +45,25 @@ namespace MW.Controls
 			ImageList.ImageSize              = bmpInBills.Size;
 			ItemHeight                       = ImageList.ImageSize.Height + 5;
 			ImageList.Images.Add(bmpInBills);
-			Items.Add(item1);
+			Items.Add(itemInBills);
 			
-			ListItem item2                   = new ListItem();
-			item2.Text                       = "Исходящие счета";
-			item2.Action                     = "A_OUTCPAYS";
-			item2.ImageIndex                 = 1;
+			ListItem itemOutBills            = new ListItem();
+			itemOutBills.Text                = "Исходящие счета";
+			itemOutBills.Action              = "A_OUTCPAYS";
+			itemOutBills.ImageIndex          = 1;
 
 			Bitmap bmpOutBills               = new Bitmap(Global.Asm.GetManifestResourceStream("MW.Resources.Icons.Menu.ishodyashie_scheta.gif"));
 			ImageList.Images.Add(bmpOutBills);
-			Items.Add(item2);
+			Items.Add(itemOutBills);
 						
-			ListItem item3                   = new ListItem();
-			item3.Text                       = "Выставить счёт";
-			item3.Action                     = "A_CREATEBILL";
-			item3.ImageIndex                 = 2;
+			ListItem itemCreateBill          = new ListItem();
+			itemCreateBill.Text              = "Выставить счёт";
+			itemCreateBill.Action            = "A_CREATEBILL";
+			itemCreateBill.ImageIndex        = 2;
 
 			Bitmap bmpCreateBill             = new Bitmap(Global.Asm.GetManifestResourceStream("MW.Resources.Icons.Menu.vistavit.gif"));
 			ImageList.Images.Add(bmpCreateBill);
-			Items.Add(item3);
+			Items.Add(itemCreateBill);
 		}
 
 		#endregion

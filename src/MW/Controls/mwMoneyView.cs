@@ -96,7 +96,7 @@ namespace MW.Controls
 						// Grows the content height by the row plus 3 pixels so the next control is
 						// placed below it.
 						parentCtrl.contents.Height += tbRub.Height + 3;
-						Height = (int)tbRub.Height;
+						Height = tbRub.Height;
 				}
 
 				/// <summary>

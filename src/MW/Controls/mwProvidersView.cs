@@ -104,13 +104,13 @@ namespace MW.Controls
     /// </summary>	
     private void PopulateNode(TreeNode node)
     {		
-      int	 index;
+      int	 parentID;
     
       try
       {
     	// Top-level providers have parent "0". A provider ID that does not parse as an integer is
     	// logged, and the node gets no children.
-    	index = (node==null)?0:(int.Parse(((Provider)node.Tag).ID));
+    	parentID = (node==null)?0:(int.Parse(((Provider)node.Tag).ID));
       }
       catch(Exception ex)
       {
@@ -118,7 +118,7 @@ namespace MW.Controls
     	return;
       }
 
-      foreach( Provider provider in Global.ProviderTree.SelectParent(index.ToString()))
+      foreach( Provider provider in Global.ProviderTree.SelectParent(parentID.ToString()))
       {	
 	    TreeNode child = new TreeNode(provider.Name);
 	    child.Tag = provider;

@@ -142,7 +142,7 @@ namespace MW.Controls
         public MainMenu InitMainMenu()
         {
             MainMenu mainMenu = new MainMenu();
-            // Canсel
+            // Cancel
             MenuItem mi = new MenuItem();
             mi.Text = "Отменить";
             mi.Click += new EventHandler(OnBack);

@@ -15,26 +15,26 @@ namespace MW.Controls
                 ScreenManager.MainForm.Width,
                 ScreenManager.MainForm.Height);
 
-            Label label1 = new Label();
-            label1.Location = new System.Drawing.Point(0, 20);
-            label1.Width = Width;
-            label1.Text = "Добро пожаловать!";
-            label1.Font = MW.Core.Global.DefFontB;
+            Label lblWelcome = new Label();
+            lblWelcome.Location = new System.Drawing.Point(0, 20);
+            lblWelcome.Width = Width;
+            lblWelcome.Text = "Добро пожаловать!";
+            lblWelcome.Font = MW.Core.Global.DefFontB;
 
-            label1.ForeColor = System.Drawing.Color.RoyalBlue;
-            label1.TextAlign = System.Drawing.ContentAlignment.TopCenter;
-            Controls.Add(label1);
+            lblWelcome.ForeColor = System.Drawing.Color.RoyalBlue;
+            lblWelcome.TextAlign = System.Drawing.ContentAlignment.TopCenter;
+            Controls.Add(lblWelcome);
 
-            Label label = new Label();
-            label.Location = new System.Drawing.Point(0, label1.Bottom + 10);
-            label.Width = Width;
-            label.Font = MW.Core.Global.DefFontB;
+            Label lblQuestion = new Label();
+            lblQuestion.Location = new System.Drawing.Point(0, lblWelcome.Bottom + 10);
+            lblQuestion.Width = Width;
+            lblQuestion.Font = MW.Core.Global.DefFontB;
 
-            label.Text = "Есть ли у Вас уже зарегистрированный\n \"Мобильный Кошелёк\"?";
-            label.TextAlign = System.Drawing.ContentAlignment.TopCenter;
+            lblQuestion.Text = "Есть ли у Вас уже зарегистрированный\n \"Мобильный Кошелёк\"?";
+            lblQuestion.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             // Fixed height so the two-line question, with its explicit line break, is not clipped.
-            label.Height = 100;
-            Controls.Add(label);
+            lblQuestion.Height = 100;
+            Controls.Add(lblQuestion);
         }
         #region common methods
 
